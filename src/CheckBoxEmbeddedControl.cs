@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 using static BranoNex.GallavoListView;
+using CancelEventHandler = BranoNex.GallavoListView.CancelEventHandler;
 
 namespace BranoNex
 {

@@ -2720,7 +2720,7 @@ namespace BranoNex
             IGallavoClickControl tcc = sender as IGallavoClickControl;
             if (tcc != null) {
                 clickControlCancelClickMode mode = tcc.clickControlCancelClick();
-                if (mode == clickControlCancelClickMode.cancelMouseClick || mode == clickControlCancelClickMode.cancelNoClick) {
+                if (mode == clickControlCancelClickMode.cancelMouseclickClick || mode == clickControlCancelClickMode.cancelNoClick) {
                     embeddedObject_helper(sender, e);
                 }
                 tcc.ClickControlDoubleClick(sender, e);

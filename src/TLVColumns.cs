@@ -812,6 +812,15 @@ namespace BranoNex
 	}
 
 
+    public interface flag
+    {
+		void SetFlag(string methodbase_getcurrentmethod);
+		void ClearFlag(string methodbase_getcurrentmethod);
+		void CountFlagDown(string methodbase_getcurrentmethod);
+		void AddPermittedMethod(string methodbase_getcurrentmethod, string declarationsubroutineidentity);
+		bool IsFlagSet();
+    }
+
     /// <summary>
     /// A countdown flag. Only method names registered through AddPermittedMethod can set, clear or
     /// decrement it, and calls from any other name are silently ignored.

@@ -4,6 +4,7 @@ using System.Data;
 using System.Linq;
 using System.Windows.Forms;
 using static BranoNex.GallavoListView;
+using CancelEventHandler = BranoNex.GallavoListView.CancelEventHandler;
 
 namespace BranoNex
 {
