@@ -241,6 +241,8 @@ namespace BranoNex
             // focus and repairing bounds. This happens at most every 300 ms.
             timer.Interval = 300;
             timer.Enabled = true;
+            timer.Tick += new EventHandler(timerTick);
+            MouseMove += new MouseEventHandler(ListView_MouseMove);
 
             // Each Flag takes a count and the name of its creator. The methods added after it are
             // the ones that set, count down or clear it.
@@ -344,6 +346,23 @@ namespace BranoNex
                 MouseMoveListView?.Invoke(sender, e, eLV, (SortColumn != null ? Colord[SortColumn.Index] : -1), (SortColumn != null ? SortColumn.Index : -1), inheader);
             }
         }
+        /// <summary>
+        /// Hands the pointer's moves over the list and over its header to Event_MouseAction, in
+        /// screen coordinates.
+        /// </summary>
+        private void ListView_MouseMove(object sender, MouseEventArgs e) {
+            Event_MouseAction(sender, new MouseEventArgs(e.Button, e.Clicks, MousePosition.X, MousePosition.Y, e.Delta));
+        }
+
+        protected override void OnHandleCreated(EventArgs e) {
+            base.OnHandleCreated(e);
+            Control header = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
+            if (header != null) {
+                header.MouseMove -= new MouseEventHandler(ListView_MouseMove);
+                header.MouseMove += new MouseEventHandler(ListView_MouseMove);
+            }
+        }
+
         public int HScrollPos {
             get {
                 // Bar 0 is the horizontal bar and bar 1 is the vertical bar.
@@ -547,6 +566,12 @@ namespace BranoNex
 
 
             base.WndProc(ref m);
+            if (m.Msg == WM_VSCROLL || m.Msg == WM_MOUSEWHEEL || (m.Msg == LVM_SCROLL && m.LParam != IntPtr.Zero)) {
+                VerticalScroll?.Invoke(this, new TlvScrollEventArgs { verticalScrollPosition = VScrollPos, horizontalScrollPosition = HScrollPos });
+            }
+            if (m.Msg == WM_HSCROLL || (m.Msg == LVM_SCROLL && m.WParam != IntPtr.Zero)) {
+                HorizontalScroll?.Invoke(this, new TlvScrollEventArgs { verticalScrollPosition = VScrollPos, horizontalScrollPosition = HScrollPos });
+            }
         }
 
         /// <summary>
@@ -2971,6 +2996,9 @@ namespace BranoNex
         protected override void Dispose(bool disposing) {
             if (disposing && (components != null)) {
                 components.Dispose();
+            }
+            if (disposing) {
+                timer.Dispose();
             }
             base.Dispose(disposing);
         }

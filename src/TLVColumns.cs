@@ -15,8 +15,10 @@ namespace BranoNex
 		public new void Clear()
 		{
 			lcol.Clear();
-			base.Clear();
+			Tlv.Columns.Clear();
 		}
+
+		public new int Count => Tlv.Columns.Count;
 
 
 		private int position = -1;
@@ -70,10 +72,10 @@ namespace BranoNex
 
 		public new void Add(string colheader)
 		{
-			base.Add(colheader);
+			Tlv.Columns.Add(colheader);
 			// The wrapper is built from the header just appended, so every column keeps its
 			// default alphabetical sort until it is changed.
-			lcol.Add(new TLVColumn(Tlv, base[Count - 1]));
+			lcol.Add(new TLVColumn(Tlv, Tlv.Columns[Count - 1]));
 		}
 
 	}
@@ -139,7 +141,7 @@ namespace BranoNex
 				tlvitem.SubItems.Clear();
 			}
 			tlvitems.Clear();
-			base.Clear();
+			Tlv.Items.Clear();
 			foreach (EmbeddedObject embeddedobject in embeddedobjects)
 			{ 
 				if (embeddedobject.originalcontrol != null && !embeddedobject.originalcontrol.IsDisposed)
@@ -158,6 +160,8 @@ namespace BranoNex
 			embeddedobjects.Clear();
 			Tlv.Invalidate();
 		}
+
+		public new int Count => Tlv.Items.Count;
 
 		public List<TLVItem> ListTlvitems
 		{
@@ -235,7 +239,7 @@ namespace BranoNex
 					break;
 				}
 			}
-			base.Add(LVI2);
+			Tlv.Items.Add(LVI2);
 			// The tracked list and the base collection grow together here; Clear relies on both
 			// being emptied in the same call.
 			t = new TLVItem(LVI2, Tlv, embeddedobjects, tlvitems);
@@ -454,6 +458,8 @@ namespace BranoNex
 		}
 
 		public List<TLVSubitem> ListTlvsubitems => tlvsubitems;
+
+		public new int Count => Lvi.SubItems.Count;
 
 
 		/// <summary>

@@ -22,6 +22,32 @@ namespace BranoNex.Tests
             return form;
         }
 
+        /// <summary>
+        /// A grid on a shown form, as the example joins it: the columns first, then once the form
+        /// is shown the rows, each cell given the editor that editorFor returns for its column.
+        /// </summary>
+        public static GallavoListView Grid(Func<int, IGallavoCustomControl> editorFor, params string[][] rows)
+        {
+            var grid = new GallavoListView { View = View.Details, Bounds = new System.Drawing.Rectangle(5, 5, 600, 150) };
+            Show(grid);
+            for (int i = 0; i < rows[0].Length; i++)
+                grid.TlvColumns.Add("C" + i);
+            grid.ProcessEmbeddedObjectsInColumns += (sender, args) => editorFor(args.subItemIndex);
+            foreach (string[] row in rows)
+                grid.TlvItems.Add(new TLVItem(row));
+            Pump(100);
+            return grid;
+        }
+
+        /// <summary>
+        /// A press of the left button at the centre of a cell, as the list receives it.
+        /// </summary>
+        public static void ClickCell(GallavoListView grid, int row, int column)
+        {
+            var r = grid.getSubItmBound(grid.Items[row], column);
+            Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0));
+        }
+
         public static void Pump(int milliseconds)
         {
             Stopwatch watch = Stopwatch.StartNew();

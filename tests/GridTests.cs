@@ -1,0 +1,97 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BranoNex.Tests
+{
+    public class GridTests
+    {
+        private static string[][] Rows(int count, int columns)
+        {
+            return Enumerable.Range(0, count).Select(r => Enumerable.Range(0, columns).Select(c => r + "." + c).ToArray()).ToArray();
+        }
+
+        [Fact]
+        public void ShowsColumnsRowsAndEachEditorOverItsLoadedCell()
+        {
+            var grid = Ui.Grid(c => c == 1 ? new TextBoxEmbeddedControl() : null, new[] { "a", "b" }, new[] { "c", "d" });
+            using (grid.FindForm())
+            {
+                grid.TlvItems.Add(new ListViewItem(new[] { "e", "f" }));
+                Ui.Pump(100);
+                Assert.Equal(2, grid.Columns.Count);
+                Assert.Equal(3, grid.TlvItems.Count);
+                var editors = grid.Controls.OfType<TextBoxEmbeddedControl>().ToList();
+                Assert.Equal(new[] { "b", "d", "f" }, editors.Select(e => e.Text));
+                Assert.Equal(grid.getSubItmBound(grid.Items[2], 1).Location, editors[2].Location);
+            }
+        }
+
+        [Fact]
+        public void ColumnOrderFollowsSetColumnDisplayOrderAndRefusesWhatIsNoPermutation()
+        {
+            var grid = Ui.Grid(c => null, new[] { "a", "b", "c" });
+            using (grid.FindForm())
+            {
+                Assert.False(grid.setColumnDisplayOrder(new[] { 0, 0, 1 }));
+                Assert.False(grid.setColumnDisplayOrder(new[] { 1, 0 }));
+                Assert.Equal(new[] { 0, 1, 2 }, grid.GetColumnOrder());
+                Assert.True(grid.setColumnDisplayOrder(new[] { 2, 0, 1 }));
+                Assert.Equal(new[] { 1, 2, 0 }, grid.GetColumnOrder());
+            }
+        }
+
+        [Fact]
+        public void ScrollVToTheEndMovesTheVerticalPositionAndRaisesVerticalScroll()
+        {
+            var grid = Ui.Grid(c => null, Rows(40, 2));
+            var reported = new List<int>();
+            grid.VerticalScroll += (s, a) => reported.Add(a.verticalScrollPosition);
+            using (grid.FindForm())
+            {
+                Assert.Equal(0, grid.VScrollPos);
+                grid.ScrollV(GallavoListView.scrollvmode.end);
+                Assert.True(grid.VScrollPos > 0);
+                Assert.Equal(new[] { grid.VScrollPos }, reported);
+                grid.ScrollV(GallavoListView.scrollvmode.home);
+                Assert.Equal(0, grid.VScrollPos);
+            }
+        }
+
+        [Fact]
+        public void AHeaderDragKeepsTheFocusedCellOnItsColumnOnceTheTimerHasRun()
+        {
+            var grid = Ui.Grid(c => null, Rows(3, 3));
+            using (grid.FindForm())
+            {
+                Ui.ClickCell(grid, 1, 0);
+                Assert.Equal(0, grid.Focussedsubitem.column);
+                // The drag of column 0 to the last place, as Mono's header does it.
+                Ui.Call(grid, "ReorderColumn", grid.Columns[0], 2, true);
+                Ui.Pump(800);
+                Assert.Equal(new[] { 1, 2, 0 }, grid.GetColumnOrder());
+                Assert.Equal(2, grid.Focussedsubitem.column);
+                Assert.Equal("1.0", grid.FocussedSubitemText);
+            }
+        }
+
+        [Fact]
+        public void APointerMoveOverTheHeaderReportsItsColumn()
+        {
+            var grid = Ui.Grid(c => null, Rows(2, 3));
+            var columns = new List<int>();
+            grid.MouseMoveHeaderLV += (s, e, eLV, column, columnsorted) => columns.Add(columnsorted);
+            using (grid.FindForm())
+            {
+                var header = Control.FromHandle(Ui.Get<Control>(grid, "header_control").Handle);
+                var inHeader = new System.Drawing.Point(grid.Columns[0].Width + grid.Columns[1].Width / 2, 5);
+                Cursor.Position = header.PointToScreen(inHeader);
+                Ui.Pump(50);
+                Ui.Call(header, "OnMouseMove", new MouseEventArgs(MouseButtons.None, 0, inHeader.X, inHeader.Y, 0));
+                Assert.NotEmpty(columns);
+                Assert.All(columns, c => Assert.Equal(1, c));
+            }
+        }
+    }
+}
