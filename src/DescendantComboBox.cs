@@ -73,6 +73,20 @@ namespace BranoNex
 
 
 
+        /// <summary>
+        /// Mono tells the parent of the first press of a double click alone; the second reaches
+        /// MouseDown with two clicks. On .NET Framework a press more ends in the empty
+        /// ClickMouseClick.
+        /// </summary>
+        protected override void OnMouseDown(MouseEventArgs e)
+        {
+            base.OnMouseDown(e);
+            if (this.DropDownStyle == ComboBoxStyle.DropDown && e.Clicks == 2 && this.Visible)
+            {
+                click.MousePress(this, null);
+            }
+        }
+
         private void CcVisibleChanged(object? sender, EventArgs e)
         {
         }

@@ -2371,7 +2371,8 @@ namespace BranoNex
                 }
             }
 
-            if (eo != null) {
+            // Under Mono a click moves the focus into a combo's own text box; that is no leaving.
+            if (eo != null && FindFocusedControl(control.FindForm())?.Parent != control) {
                 d_OnCancel(eo.control, EventArgs.Empty, clearIncompleteEditSignal.notActivated);
             }
 

@@ -64,7 +64,11 @@ namespace BranoNex
                 int v = Math.Max(minimum, Math.Min(maximum, value));
                 bool changed = v != mnudvalue;
                 mnudvalue = v;
-                if (textBox.Text != v.ToString()) textBox.Text = v.ToString();
+                if (textBox.Text != v.ToString())
+                {
+                    textBox.Text = v.ToString();
+                    textBox.SelectionStart = textBox.Text.Length;
+                }
                 if (changed) OnChanged?.Invoke(this, v, EventArgs.Empty);
             }
         }

@@ -41,6 +41,11 @@ namespace BranoNex
             PreviewKeyDown += GallaVoKeyPreview;
             MouseDown += TLV_MouseDown;
             TextChanged += numericUpDown1_TextChanged;
+            // The arrow keys step only through OnKeyUp, as on .NET Framework: Mono's base steps on
+            // any arrow before OnKeyDown sees it, and its edit box keeps its key releases to itself.
+            InterceptArrowKeys = false;
+            foreach (Control child in Controls)
+                if (child is TextBox) child.KeyUp += (sender, e) => OnKeyUp(e);
             if (gallavoListView != null)
             {
                 // A handler cannot be attached before the constructor finishes, so this branch
