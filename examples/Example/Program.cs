@@ -43,7 +43,7 @@ namespace Example
         public static void Main()
         {
             var form = new Form { Text = "BranoNex example", ClientSize = new Size(1180, 430) };
-            var grid = new GallavoListView { View = View.Details, GridLines = true, Bounds = new Rectangle(10, 10, 1160, 300) };
+            var grid = new GallavoListView { View = View.Details, GridLines = true, AllowColumnReorder = true, Bounds = new Rectangle(10, 10, 1160, 300) };
             var train = new TrainControl { Location = new Point(10, 320), Label = "Track 1", TcToolTip = "Speed 0 to 100" };
             form.Controls.Add(grid);
             form.Controls.Add(train);
