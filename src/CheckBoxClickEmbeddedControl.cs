@@ -145,7 +145,7 @@ namespace BranoNex
         {
             string s = subItem.Text;
             Text = s;
-            CheckBox cb0 = (CheckBox)cb;
+            GallavoCheckBox cb0 = (GallavoCheckBox)cb;
             // Only the exact text "True" gives a checked box; any other text, including "true" or
             // "1", shows unchecked.
             cb0.Checked = subItem.Text == "True";
@@ -153,7 +153,7 @@ namespace BranoNex
 
         public void setTLVText(ListViewItem.ListViewSubItem subItem)
         {
-            CheckBox cb0 = (CheckBox)cb;
+            GallavoCheckBox cb0 = (GallavoCheckBox)cb;
             // Keeps the shown text and the cell text equal after storing.
             subItem.Text = Text = cb0.Checked ? "True" : "False";
         }

@@ -298,6 +298,8 @@ namespace BranoNex
                             Text = ((Convert.ToDecimal(Text) - Increment * incrmod)).ToString();
                         else
                             Text = ((Convert.ToDecimal(Text) + Increment * incrmod)).ToString();
+                        // Mono takes every other Text set for an edit; validating now reads each.
+                        ValidateEditText();
                     }
                     catch
                     {

@@ -48,6 +48,36 @@ namespace BranoNex.Tests
             Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, r.X + r.Width / 2, r.Y + r.Height / 2, 0));
         }
 
+        public static void Key(Control control, Keys key)
+        {
+            Call(control, "OnKeyDown", new KeyEventArgs(key));
+        }
+
+        public static void Click(Control control)
+        {
+            Call(control, "OnClick", EventArgs.Empty);
+        }
+
+        /// <summary>
+        /// Holds a modifier key down on the display (xdotool) while the action runs, so that
+        /// Control.ModifierKeys reads it as a person's held key.
+        /// </summary>
+        public static void Holding(Form form, string key, Action action)
+        {
+            Cursor.Position = form.PointToScreen(new System.Drawing.Point(form.ClientSize.Width / 2, form.ClientSize.Height / 2));
+            Process.Start("xdotool", "keydown " + key).WaitForExit();
+            Pump(200);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Process.Start("xdotool", "keyup " + key).WaitForExit();
+                Pump(200);
+            }
+        }
+
         public static void Pump(int milliseconds)
         {
             Stopwatch watch = Stopwatch.StartNew();

@@ -1,0 +1,275 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace BranoNex.Tests
+{
+    public class EditorTests
+    {
+        private static T Editor<T>(GallavoListView grid, int row) where T : Control
+        {
+            return grid.Controls.OfType<T>().OrderBy(c => grid.getEmbeddedObject(c).row).ElementAt(row);
+        }
+
+        private static List<string> Edits(GallavoListView grid)
+        {
+            var edits = new List<string>();
+            grid.AfterLabelEdit += (s, a, json) => edits.Add(a.subItem.Text + json);
+            return edits;
+        }
+
+        [Fact]
+        public void TextBoxSendsArrowsAndReturnToTheGridAndShiftArrowsMoveTheCaret()
+        {
+            var grid = Ui.Grid(c => new TextBoxEmbeddedControl(), new[] { "abc", "d" }, new[] { "e", "f" });
+            using (grid.FindForm())
+            {
+                var box = Editor<TextBoxEmbeddedControl>(grid, 0);
+                Ui.ClickCell(grid, 0, 0);
+                box.SelectionStart = 1;
+                Ui.Key(box, Keys.Shift | Keys.Up);
+                Assert.Equal(2, box.SelectionStart);
+                Ui.Key(box, Keys.Shift | Keys.Down);
+                Ui.Key(box, Keys.Shift | Keys.Down);
+                Assert.Equal(0, box.SelectionStart);
+                Ui.Key(box, Keys.Right);
+                Assert.Equal(1, grid.Focussedsubitem.column);
+                Ui.Key(box, Keys.Return);
+                Assert.True(grid.Focussedsubitem.selected);
+            }
+        }
+
+        private static void AnswerTheDialog(string text, string button)
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<FormTextEdit>().FirstOrDefault();
+                if (dialog == null)
+                    return;
+                timer.Dispose();
+                dialog.Controls.OfType<TextBox>().Single().Text = text;
+                dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
+            };
+            timer.Start();
+        }
+
+        [Fact]
+        public void TextCellEditorEditsInItsDialogOkWritesAndCancelLeavesTheCell()
+        {
+            var grid = Ui.Grid(c => new TextCellEditorEmbeddedControl(), new[] { "old" });
+            var edits = Edits(grid);
+            var before = new List<string>();
+            grid.BeforeLabelEdit += (s, a) => before.Add(a.subItem.Text);
+            using (grid.FindForm())
+            {
+                var cell = Editor<TextCellEditorEmbeddedControl>(grid, 0);
+                Ui.ClickCell(grid, 0, 0);
+                AnswerTheDialog("new", "OK");
+                Ui.Key(cell, Keys.Space);
+                Assert.Equal("new", grid.Items[0].Text);
+                AnswerTheDialog("other", "Cancel");
+                Ui.Call(cell, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
+                Ui.Pump(SystemInformation.DoubleClickTime + 400);
+                Assert.Equal("new", grid.Items[0].Text);
+                Assert.Equal("new", cell.Text);
+                Assert.Equal(new[] { "old", "new" }, before);
+                Assert.Equal(new[] { "new" }, edits);
+            }
+        }
+
+        [Fact]
+        public void CheckBoxWritesItsModesSpellingAndAToggleWithShiftHeldCancels()
+        {
+            var grid = Ui.Grid(c => new CheckBoxEmbeddedControl { modetf = CheckBoxEmbeddedControl.modeTF.TF01 }, new[] { "1" }, new[] { "True" });
+            var edits = Edits(grid);
+            using (var form = grid.FindForm())
+            {
+                var box = Editor<CheckBoxEmbeddedControl>(grid, 0);
+                Assert.True(box.Checked);
+                Assert.False(Editor<CheckBoxEmbeddedControl>(grid, 1).Checked);
+                Ui.ClickCell(grid, 0, 0);
+                box.Checked = false;
+                Assert.Equal("0", grid.Items[0].Text);
+                Ui.Holding(form, "shift", () => box.Checked = true);
+                Assert.Equal("0", grid.Items[0].Text);
+                Assert.False(box.Checked);
+                Assert.Equal(new[] { "0" }, edits);
+            }
+        }
+
+        [Fact]
+        public void GallavoCheckBoxTogglesOnSpaceAndOnlyInItsCentreWhenEmbedded()
+        {
+            var grid = Ui.Grid(c => new GallavoCheckBoxEmbeddedControl { modetf = GallavoCheckBoxEmbeddedControl.modeTF.LowerCaseTF }, new[] { "true" });
+            using (grid.FindForm())
+            {
+                var box = Editor<GallavoCheckBoxEmbeddedControl>(grid, 0);
+                Assert.True(box.Checked);
+                Ui.ClickCell(grid, 0, 0);
+                Ui.Key(box, Keys.Space);
+                Assert.Equal("false", grid.Items[0].Text);
+                box.EmbeddedControl = true;
+                box.Width = 60;
+                Ui.Call(box, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 2, 2, 0));
+                Ui.Pump(SystemInformation.DoubleClickTime + 300);
+                Assert.Equal("false", grid.Items[0].Text);
+                Ui.Call(box, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, 30, box.Height / 2, 0));
+                Ui.Pump(SystemInformation.DoubleClickTime + 300);
+                Assert.Equal("true", grid.Items[0].Text);
+            }
+        }
+
+        private static void ClickCycle(GallavoListView grid, Control box, params string[] expected)
+        {
+            Ui.ClickCell(grid, 0, 0);
+            foreach (string text in expected)
+            {
+                Ui.Call(box, "OnMouseClick", new MouseEventArgs(MouseButtons.Left, 1, box.Width / 2, box.Height / 2, 0));
+                Assert.Equal(text, grid.Items[0].Text);
+            }
+        }
+
+        [Fact]
+        public void TriStateClicksCycleThroughTheThirdState()
+        {
+            var grid = Ui.Grid(c => new TriStateCheckBoxEmbeddedControl(), new[] { "False" }, new[] { "bad" });
+            using (grid.FindForm())
+            {
+                Assert.Equal(CheckState.Indeterminate, Editor<TriStateCheckBoxEmbeddedControl>(grid, 1).CheckState);
+                ClickCycle(grid, Editor<TriStateCheckBoxEmbeddedControl>(grid, 0), "True", "Null", "False");
+            }
+        }
+
+        [Fact]
+        public void QuadStateClicksCycleThroughBothMixedStates()
+        {
+            var grid = Ui.Grid(c => new QuadStateCheckBoxEmbeddedControl(), new[] { "False" });
+            using (grid.FindForm())
+            {
+                ClickCycle(grid, Editor<QuadStateCheckBoxEmbeddedControl>(grid, 0), "NullFalse", "True", "NullTrue", "False");
+            }
+        }
+
+        [Fact]
+        public void SpinnerLoadsBadTextAsZeroWritesWholeNumbersAndStepsByItsKeys()
+        {
+            var grid = Ui.Grid(c => new NumericUpDownEmbeddedControl { DecimalPlaces = 1, Increment = 2 }, new[] { "4.5" }, new[] { "x" });
+            var edits = Edits(grid);
+            using (grid.FindForm())
+            {
+                var spinner = Editor<NumericUpDownEmbeddedControl>(grid, 0);
+                Assert.Equal(0, Editor<NumericUpDownEmbeddedControl>(grid, 1).Value);
+                Ui.ClickCell(grid, 0, 0);
+                spinner.UpButton();
+                Assert.Equal("6", grid.Items[0].Text);
+                Ui.Call(spinner, "OnKeyUp", new KeyEventArgs(Keys.Control | Keys.NumPad3));
+                Assert.Equal("12", grid.Items[0].Text);
+                Ui.Call(spinner, "OnKeyUp", new KeyEventArgs(Keys.Control | Keys.Alt | Keys.NumPad2));
+                Assert.Equal("8", grid.Items[0].Text);
+                spinner.ConditionalAcceptance = true;
+                Ui.Call(spinner, "OnKeyUp", new KeyEventArgs(Keys.Shift | Keys.Down));
+                Assert.Equal("8", grid.Items[0].Text);
+                spinner.Text = "3";
+                Ui.Key(spinner, Keys.Escape);
+                Assert.Equal(8, spinner.Value);
+                spinner.Text = "3";
+                Ui.Key(spinner, Keys.Return);
+                Assert.Equal("3", grid.Items[0].Text);
+                Assert.Equal(new[] { "6", "12", "8", "3" }, edits);
+            }
+        }
+
+        /// <summary>
+        /// A click on a click editor's display, as the grid takes it: the click timer, then the
+        /// swap to the editing control.
+        /// </summary>
+        private static Control OpenClickEditor(GallavoListView grid, Control display)
+        {
+            Ui.ClickCell(grid, 0, 0);
+            Ui.Click(display);
+            Ui.Pump(SystemInformation.DoubleClickTime + 400);
+            var editing = ((IGallavoClickControl)display).clickcontrol;
+            Assert.True(editing.Visible);
+            Assert.False(display.Visible);
+            return editing;
+        }
+
+        [Fact]
+        public void ClickCheckBoxMarksAnIncompleteEditThatReturnAcceptsAndEscapeDrops()
+        {
+            var grid = Ui.Grid(c => new CheckBoxClickEmbeddedControl(), new[] { "False" });
+            var edits = Edits(grid);
+            var before = new List<string>();
+            grid.BeforeLabelEdit += (s, a) => before.Add(a.subItem.Text);
+            using (grid.FindForm())
+            {
+                var display = Editor<CheckBoxClickEmbeddedControl>(grid, 0);
+                var box = (GallavoCheckBox)OpenClickEditor(grid, display);
+                Assert.Equal(new[] { "False" }, before);
+                box.Checked = true;
+                Assert.True(display.incompleteEdit);
+                Ui.Key(box, Keys.Escape);
+                Assert.Equal("False", grid.Items[0].Text);
+                Assert.True(display.Visible);
+                box = (GallavoCheckBox)OpenClickEditor(grid, display);
+                box.Checked = true;
+                Ui.Key(box, Keys.Return);
+                Assert.Equal("True", grid.Items[0].Text);
+                Assert.Equal("True", display.Text);
+                Assert.Equal(new[] { "True" }, edits);
+            }
+        }
+
+        [Fact]
+        public void ComboAcceptsItsIndexOnReturnAndEscapeLeavesTheCell()
+        {
+            var grid = Ui.Grid(c => new ComboBoxClickEmbeddedControl(), new[] { "red" });
+            var edits = Edits(grid);
+            using (grid.FindForm())
+            {
+                var display = Editor<ComboBoxClickEmbeddedControl>(grid, 0);
+                var combo = (ComboBox)display.clickcontrol;
+                combo.Items.AddRange(new object[] { "red", "green", "blue" });
+                OpenClickEditor(grid, display);
+                combo.SelectedIndex = 2;
+                Ui.Key(combo, Keys.Escape);
+                Assert.Equal("red", grid.Items[0].Text);
+                OpenClickEditor(grid, display);
+                combo.SelectedIndex = 1;
+                Ui.Key(combo, Keys.Return);
+                Assert.Equal(new[] { "green{ \"ComboIndex\": 1 }" }, edits);
+            }
+        }
+
+        [Fact]
+        public void DatePickerOpensOnSpaceAndWritesItsFormatOnReturn()
+        {
+            var grid = Ui.Grid(c => new DateTimePickerClickEmbeddedControl(), new[] { "2024-03-05 14:07:09" }, new[] { "no date" });
+            using (grid.FindForm())
+            {
+                var display = Editor<DateTimePickerClickEmbeddedControl>(grid, 0);
+                var picker = (DateTimePicker)display.clickcontrol;
+                Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), picker.Value);
+                var other = (DateTimePicker)Editor<DateTimePickerClickEmbeddedControl>(grid, 1).clickcontrol;
+                Assert.Equal(other.MinDate, other.Value);
+                int drops = 0;
+                picker.DropDown += (s, e) => drops++;
+                OpenClickEditor(grid, display);
+                Ui.Key(picker, Keys.Space);
+                Assert.Equal(1, drops);
+                Ui.Key(picker, Keys.Escape);
+                OpenClickEditor(grid, display);
+                picker.Value = new DateTime(2025, 12, 24, 8, 30, 0);
+                Ui.Key(picker, Keys.Return);
+                Assert.Equal("2025-12-24 08:30:00", grid.Items[0].Text);
+                picker.CustomFormat = "dd.MM.yyyy";
+                OpenClickEditor(grid, display);
+                Ui.Key(picker, Keys.Return);
+                Assert.Equal("24.12.2025", grid.Items[0].Text);
+            }
+        }
+    }
+}
