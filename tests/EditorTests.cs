@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Linq;
 using System.Windows.Forms;
 using Xunit;
@@ -188,7 +189,8 @@ namespace BranoNex.Tests
         /// </summary>
         private static Control OpenClickEditor(GallavoListView grid, Control display)
         {
-            Ui.ClickCell(grid, 0, 0);
+            var cell = grid.getEmbeddedObject(display);
+            Ui.ClickCell(grid, cell.row, cell.column);
             Ui.Click(display);
             Ui.Pump(SystemInformation.DoubleClickTime + 400);
             var editing = ((IGallavoClickControl)display).clickcontrol;
@@ -224,23 +226,28 @@ namespace BranoNex.Tests
         }
 
         [Fact]
-        public void ComboAcceptsItsIndexOnReturnAndEscapeLeavesTheCell()
+        public void ComboAcceptsItsIndexOnReturnOrADoubleClickAndEscapeLeavesTheCell()
         {
-            var grid = Ui.Grid(c => new ComboBoxClickEmbeddedControl(), new[] { "red" });
+            var grid = Ui.Grid(c => new ComboBoxClickEmbeddedControl(), new[] { "blue" }, new[] { "red" });
             var edits = Edits(grid);
             using (grid.FindForm())
             {
-                var display = Editor<ComboBoxClickEmbeddedControl>(grid, 0);
+                var display = Editor<ComboBoxClickEmbeddedControl>(grid, 1);
                 var combo = (ComboBox)display.clickcontrol;
                 combo.Items.AddRange(new object[] { "red", "green", "blue" });
                 OpenClickEditor(grid, display);
                 combo.SelectedIndex = 2;
                 Ui.Key(combo, Keys.Escape);
-                Assert.Equal("red", grid.Items[0].Text);
+                Assert.Equal("red", grid.Items[1].Text);
                 OpenClickEditor(grid, display);
                 combo.SelectedIndex = 1;
                 Ui.Key(combo, Keys.Return);
-                Assert.Equal(new[] { "green{ \"ComboIndex\": 1 }" }, edits);
+                OpenClickEditor(grid, display);
+                combo.SelectedIndex = 2;
+                var inText = combo.PointToScreen(new System.Drawing.Point(10, combo.Height / 2));
+                Process.Start("xdotool", $"mousemove {inText.X} {inText.Y} click --repeat 2 --delay 80 1").WaitForExit();
+                Ui.Pump(300);
+                Assert.Equal(new[] { "green{ \"ComboIndex\": 1 }", "blue{ \"ComboIndex\": 2 }" }, edits);
             }
         }
 

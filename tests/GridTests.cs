@@ -24,7 +24,8 @@ namespace BranoNex.Tests
                 Assert.Equal(3, grid.TlvItems.Count);
                 var editors = grid.Controls.OfType<TextBoxEmbeddedControl>().ToList();
                 Assert.Equal(new[] { "b", "d", "f" }, editors.Select(e => e.Text));
-                Assert.Equal(grid.getSubItmBound(grid.Items[2], 1).Location, editors[2].Location);
+                for (int row = 0; row < 3; row++)
+                    Assert.Equal(grid.getSubItmBound(grid.Items[row], 1).Location, editors[row].Location);
             }
         }
 
