@@ -249,6 +249,7 @@ namespace BranoNex
             columnsreorderedflag = new Flag(10, MethodBase.GetCurrentMethod().Name);
             columnsreorderedflag.AddPermittedMethod("TLV_ColumnReordered", MethodBase.GetCurrentMethod().Name);
             columnsreorderedflag.AddPermittedMethod("timerTick", MethodBase.GetCurrentMethod().Name);
+            columnsreorderedflag.AddPermittedMethod("setColumnDisplayOrder", MethodBase.GetCurrentMethod().Name);
 
             arrowkeydownflag = new Flag(3, MethodBase.GetCurrentMethod().Name);
             arrowkeydownflag.AddPermittedMethod("timerTick", MethodBase.GetCurrentMethod().Name);
@@ -709,6 +710,7 @@ namespace BranoNex
                 clmnHeader.DisplayIndex = j;
                 i += 1;
             }
+            columnsreorderedflag.SetFlag(MethodBase.GetCurrentMethod().Name);
             this.Invalidate();
             return true;
         }

@@ -44,6 +44,80 @@ namespace BranoNex.Tests
         }
 
         [Fact]
+        public void KeysMoveTheFocusedCellWithinTheEdgesSelectActScrollAndTabAway()
+        {
+            var grid = Ui.Grid(c => null, Rows(30, 2));
+            var next = new TextBox { Top = 200 };
+            grid.FindForm().Controls.Add(next);
+            grid.nextTabControl = next;
+            var actions = new List<int>();
+            grid.ActionSelection += (s, a) => actions.Add(a.itemindex);
+            using (grid.FindForm())
+            {
+                grid.Focus();
+                foreach (Keys key in new[] { Keys.Down, Keys.Up, Keys.Left, Keys.Right, Keys.Right, Keys.Down })
+                    Ui.Key(grid, key);
+                Assert.Equal(new[] { 1, 1 }, new[] { grid.Focussedsubitem.row, grid.Focussedsubitem.column });
+                Ui.Key(grid, Keys.Next);
+                Assert.True(grid.VScrollPos > 0);
+                Assert.Equal(1, grid.Focussedsubitem.row);
+                Ui.Key(grid, Keys.Return);
+                Assert.True(grid.Focussedsubitem.selected);
+                Assert.Empty(actions);
+                Ui.Key(grid, Keys.Return);
+                Assert.Equal(new[] { 1 }, actions);
+                Ui.Key(grid, Keys.Tab);
+                Ui.Pump(700);
+                Assert.True(next.Focused);
+                grid.Focus();
+                Ui.Pump(700);
+                Assert.True(grid.Focussedsubitem.focussed);
+                Assert.Equal("1.1", grid.FocussedSubitemText);
+
+                string help = null;
+                var timer = new Timer { Interval = 100 };
+                timer.Tick += (s, e) =>
+                {
+                    var dialog = Application.OpenForms.OfType<FormHelp>().FirstOrDefault();
+                    if (dialog == null)
+                        return;
+                    timer.Dispose();
+                    help = string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text));
+                    dialog.Controls.OfType<Button>().Single().PerformClick();
+                };
+                timer.Start();
+                Ui.Key(grid, Keys.Shift | Keys.F2);
+                Assert.Contains(GallavoListView.GallavoListViewVersion(), help);
+            }
+        }
+
+        [Fact]
+        public void AClickFocusesAndReportsTheCellAltSelectsADoubleClickActsAndBelowTheRowsClears()
+        {
+            var grid = Ui.Grid(c => null, Rows(2, 2));
+            var reports = new List<string>();
+            bool cancel = false;
+            grid.MouseDown += (s, a, e) => reports.Add($"down {a.itemindex} {a.subItemIndex} {a.reorderedItemindex} {a.reorderedSubItemIndex}");
+            grid.DoubleClick += (s, a, e) => { reports.Add($"double {a.itemindex} {a.subItemIndex}"); a.cancelled = cancel; };
+            grid.ActionSelection += (s, a) => reports.Add($"action {a.itemindex} {a.subItemIndex}");
+            using (var form = grid.FindForm())
+            {
+                Assert.True(grid.setColumnDisplayOrder(new[] { 1, 0 }));
+                Ui.Pump(700);
+                Ui.ClickCell(grid, 1, 0);
+                Ui.Call(grid, "OnDoubleClick", System.EventArgs.Empty);
+                cancel = true;
+                Ui.Call(grid, "OnDoubleClick", System.EventArgs.Empty);
+                Ui.Call(grid, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 5, grid.ClientSize.Height - 5, 0));
+                Assert.Equal(-1, grid.Focussedsubitem.row);
+                Assert.Equal(new[] { "down 1 0 1 1", "double 1 0", "action 1 0", "double 1 0", "down -1 -1 -1 -1" }, reports);
+                Ui.Holding(form, "alt", () => Ui.ClickCell(grid, 0, 1));
+                Assert.True(grid.Focussedsubitem.selected);
+                Assert.Equal(0, grid.Focussedsubitem.row);
+            }
+        }
+
+        [Fact]
         public void ScrollVToTheEndMovesTheVerticalPositionAndRaisesVerticalScroll()
         {
             var grid = Ui.Grid(c => null, Rows(40, 2));
