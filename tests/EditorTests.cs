@@ -44,17 +44,11 @@ namespace BranoNex.Tests
 
         private static void AnswerTheDialog(string text, string button)
         {
-            var timer = new Timer { Interval = 100 };
-            timer.Tick += (s, e) =>
+            Ui.WhenShown<FormTextEdit>(dialog =>
             {
-                var dialog = Application.OpenForms.OfType<FormTextEdit>().FirstOrDefault();
-                if (dialog == null)
-                    return;
-                timer.Dispose();
                 dialog.Controls.OfType<TextBox>().Single().Text = text;
                 dialog.Controls.OfType<Button>().Single(b => b.Text == button).PerformClick();
-            };
-            timer.Start();
+            });
         }
 
         [Fact]

@@ -75,17 +75,11 @@ namespace BranoNex.Tests
                 Assert.Equal("1.1", grid.FocussedSubitemText);
 
                 string help = null;
-                var timer = new Timer { Interval = 100 };
-                timer.Tick += (s, e) =>
+                Ui.WhenShown<FormHelp>(dialog =>
                 {
-                    var dialog = Application.OpenForms.OfType<FormHelp>().FirstOrDefault();
-                    if (dialog == null)
-                        return;
-                    timer.Dispose();
                     help = string.Join(" ", dialog.Controls.Cast<Control>().Select(c => c.Text));
                     dialog.Controls.OfType<Button>().Single().PerformClick();
-                };
-                timer.Start();
+                });
                 Ui.Key(grid, Keys.Shift | Keys.F2);
                 Assert.Contains(GallavoListView.GallavoListViewVersion(), help);
             }

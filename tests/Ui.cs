@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
 using System.Windows.Forms;
 using Xunit;
 
@@ -76,6 +77,23 @@ namespace BranoNex.Tests
                 Process.Start("xdotool", "keyup " + key).WaitForExit();
                 Pump(200);
             }
+        }
+
+        /// <summary>
+        /// Answers the next dialog of type T once its modal loop runs.
+        /// </summary>
+        public static void WhenShown<T>(Action<T> answer) where T : Form
+        {
+            var timer = new Timer { Interval = 100 };
+            timer.Tick += (s, e) =>
+            {
+                var dialog = Application.OpenForms.OfType<T>().FirstOrDefault();
+                if (dialog == null)
+                    return;
+                timer.Dispose();
+                answer(dialog);
+            };
+            timer.Start();
         }
 
         public static void Pump(int milliseconds)
