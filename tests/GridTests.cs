@@ -112,19 +112,28 @@ namespace BranoNex.Tests
         }
 
         [Fact]
-        public void ScrollVToTheEndMovesTheVerticalPositionAndRaisesVerticalScroll()
+        public void ScrollingFromCodeMovesThePositionsRaisesTheEventsAndPlacesTheEditorsAgain()
         {
-            var grid = Ui.Grid(c => null, Rows(40, 2));
-            var reported = new List<int>();
-            grid.VerticalScroll += (s, a) => reported.Add(a.verticalScrollPosition);
+            var grid = Ui.Grid(c => c == 1 ? new TextBoxEmbeddedControl() : null, Rows(40, 8));
+            var reported = new List<string>();
+            grid.VerticalScroll += (s, a) => reported.Add("v " + a.verticalScrollPosition);
+            grid.HorizontalScroll += (s, a) => reported.Add("h " + a.horizontalScrollPosition);
             using (grid.FindForm())
             {
+                foreach (ColumnHeader column in grid.Columns)
+                    column.Width = 120;
+                Ui.Pump(100);
                 Assert.Equal(0, grid.VScrollPos);
                 grid.ScrollV(GallavoListView.scrollvmode.end);
                 Assert.True(grid.VScrollPos > 0);
-                Assert.Equal(new[] { grid.VScrollPos }, reported);
                 grid.ScrollV(GallavoListView.scrollvmode.home);
-                Assert.Equal(0, grid.VScrollPos);
+                grid.ScrollV(16);
+                grid.ScrollH(50);
+                Assert.Equal(new[] { "v " + reported[0].Substring(2), "v 0", "v 16", "h 50" }, reported);
+                Assert.Equal(16, grid.VScrollPos);
+                Assert.Equal(50, grid.HScrollPos);
+                var editor = grid.Controls.OfType<TextBoxEmbeddedControl>().ElementAt(5);
+                Assert.Equal(grid.getSubItmBound(grid.Items[5], 1).Location, editor.Location);
             }
         }
 
