@@ -79,17 +79,13 @@ namespace User32Stub
                     ScrollTo(v, v.Value + l);
                 result = new IntPtr(1);
             }
-            else if (msg == WM_VSCROLL)
+            else if (msg == WM_VSCROLL && Bar(control, 1) != null)
             {
                 ScrollBar v = Bar(control, 1);
-                if (v != null && w == SB_PAGEUP)
-                    ScrollTo(v, v.Value - v.LargeChange);
-                else if (v != null && w == SB_PAGEDOWN)
-                    ScrollTo(v, v.Value + v.LargeChange);
-                else if (v != null && w == SB_TOP)
-                    ScrollTo(v, v.Minimum);
-                else if (v != null && w == SB_BOTTOM)
-                    ScrollTo(v, v.Maximum);
+                if (w == SB_PAGEUP || w == SB_PAGEDOWN)
+                    ScrollTo(v, v.Value + (w == SB_PAGEUP ? -v.LargeChange : v.LargeChange));
+                else if (w == SB_TOP || w == SB_BOTTOM)
+                    ScrollTo(v, w == SB_TOP ? v.Minimum : v.Maximum);
             }
             else if (msg == WM_SYSKEYDOWN && w == VK_DOWN && control is DateTimePicker)
             {

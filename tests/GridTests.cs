@@ -162,7 +162,7 @@ namespace BranoNex.Tests
             grid.MouseMoveHeaderLV += (s, e, eLV, column, columnsorted) => columns.Add(columnsorted);
             using (grid.FindForm())
             {
-                var header = Control.FromHandle(Ui.Get<Control>(grid, "header_control").Handle);
+                var header = Ui.Get<Control>(grid, "header_control");
                 var inHeader = new System.Drawing.Point(grid.Columns[0].Width + grid.Columns[1].Width / 2, 5);
                 Cursor.Position = header.PointToScreen(inHeader);
                 Ui.Pump(50);
