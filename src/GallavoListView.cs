@@ -1015,7 +1015,7 @@ namespace BranoNex
                         arrowkeydownflag.CountFlagDown(MethodBase.GetCurrentMethod().Name);
                         anykeydownflag.CountFlagDown(MethodBase.GetCurrentMethod().Name);
                         TextBox tb = eo.control as TextBox;
-                        if (tb != null) {
+                        if (tb != null && !tb.Focused) {
                             tb.Select(0, 0);
                         }
                         if (eo.control.Focused == false) {
@@ -1866,6 +1866,7 @@ namespace BranoNex
                 // original cell to the display cell. A matching control takes focus, otherwise the
                 // list keeps it.
                 if (roword[eo.row] == focussedSubitem.row && colord[eo.column] == focussedSubitem.column) {
+                    lastcontrol = eolastcontrol = eo.control;
                     eo.control.Focus();
                     eo.control.Invalidate();
                     RedrawItems(originalrow, focussedSubitem.row);
@@ -2157,6 +2158,7 @@ namespace BranoNex
             //Focus unfocussed gallavo control 
             foreach (EmbeddedObject eo in embeddedobjects) {
                 if (Roword[eo.row] == focussedSubitem.row && eo.column == Colord[focussedSubitem.column]) {
+                    lastcontrol = eolastcontrol = eo.control;
                     RedrawItems(originalrow, focussedSubitem.row);
 
                     eo.control.Invalidate();
@@ -2242,7 +2244,12 @@ namespace BranoNex
                 return;
             }
             if (!DoCellCoordinatesExist()) {
-                return;
+                // An editor's click may accept before it focuses its cell: the edited cell is its own.
+                if (!isOrderNonNull()) {
+                    return;
+                }
+                focussedSubitem.row = Roword[eo.row];
+                focussedSubitem.column = ReverseColord[eo.column];
             }
             IGallavoCustomControl cc = eo.originalcontrol as IGallavoCustomControl;
             if (cc != null) {

@@ -62,6 +62,11 @@ namespace BranoNex
             // given but do not change the stored subitem.
             if (NUD_SubItem == null) NUD_SubItem = subItem;
 
+            // Typed text is dropped, not parsed when Value changes. An unchanged Value leaves it in
+            // the edit box, so the cell's value is shown again; an unchanged text raises no
+            // TextChanged to clear ChangingText, which would take the next typed text for the
+            // spinner's own.
+            UserEdit = false;
             try
             {
                 // Text that is not a number, or is empty, falls back to 0. A value outside Minimum
@@ -72,6 +77,8 @@ namespace BranoNex
             {
                 this.Value = 0;
             }
+            UpdateEditText();
+            ChangingText = false;
         }
 
         public void setTLVText(System.Windows.Forms.ListViewItem.ListViewSubItem subItem)

@@ -158,6 +158,7 @@ namespace BranoNex
 				}
 			}
 			embeddedobjects.Clear();
+			Tlv.Focussedsubitem.row = Tlv.Focussedsubitem.column = -1;
 			Tlv.Invalidate();
 		}
 

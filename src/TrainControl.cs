@@ -203,6 +203,8 @@ namespace BranoNex
         {
             if (externalblock) return;
             if (blocked) return;
+            // Only the button being checked chooses; the one being unchecked reports nothing.
+            if (!((RadioButton)sender).Checked) return;
             internalblock = true;
 
             if (radioButtonF == sender)

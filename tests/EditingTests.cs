@@ -48,6 +48,55 @@ namespace BranoNex.Tests
         }
 
         [Fact]
+        public void AClickAwayRevertsAnIncompleteEditThatTheArrowsLedInto()
+        {
+            var grid = Ui.Grid(c => c == 0 ? new NumericUpDownEmbeddedControl() { ConditionalAcceptance = true } : null, new[] { "22", "a" }, new[] { "33", "b" });
+            using (grid.FindForm())
+            {
+                var spinner = grid.Controls.OfType<NumericUpDownEmbeddedControl>().First();
+                Ui.ClickCell(grid, 0, 1);
+                Ui.Key(grid, Keys.Left);
+                spinner.Text = "922";
+                Ui.ClickCell(grid, 1, 1);
+                Assert.False(spinner.incompleteEdit);
+                Assert.Equal("22", spinner.Text);
+            }
+        }
+
+        [Fact]
+        public void TwoCharactersTypedWithATimerTickBetweenThemLandInOrder()
+        {
+            var grid = Ui.Grid(c => new TextBoxEmbeddedControl(), new[] { "text" });
+            using (grid.FindForm())
+            {
+                var box = grid.Controls.OfType<TextBoxEmbeddedControl>().Single();
+                Ui.ClickCell(grid, 0, 0);
+                box.Focus();
+                box.Select(4, 0);
+                box.SelectedText = "X";
+                grid.timerTick(grid, System.EventArgs.Empty);
+                box.SelectedText = "Y";
+                Assert.Equal("textXY", grid.Items[0].Text);
+            }
+        }
+
+        [Fact]
+        public void AClickThatAcceptsBeforeAnyCellHasTheFocusIsWrittenAndReported()
+        {
+            var grid = Ui.Grid(c => c == 0 ? new CheckBoxEmbeddedControl() : (IGallavoCustomControl)new NumericUpDownEmbeddedControl(), new[] { "True", "4" });
+            var edits = new List<string>();
+            grid.AfterLabelEdit += (s, a, json) => edits.Add(a.subItem.Text);
+            using (grid.FindForm())
+            {
+                Ui.Click(grid.Controls.OfType<CheckBoxEmbeddedControl>().Single());
+                Assert.Equal("False", grid.Items[0].Text);
+                grid.Focussedsubitem.row = -1;
+                grid.Controls.OfType<NumericUpDownEmbeddedControl>().Single().UpButton();
+                Assert.Equal(new[] { "False", "5" }, edits);
+            }
+        }
+
+        [Fact]
         public void AHeaderClickSortsByTheColumnsTypeTogglesAndKeepsTheFocusedItem()
         {
             var grid = Ui.Grid(c => c == 1 ? new TextBoxEmbeddedControl() : null,
@@ -136,6 +185,19 @@ namespace BranoNex.Tests
                 Assert.Equal(0, grid.Items.Count);
                 Assert.Equal(0, grid.TlvItems.Count);
                 Assert.All(parts, p => Assert.True(p.IsDisposed));
+            }
+        }
+
+        [Fact]
+        public void ClearWithAFocusedCellThenAddShowsTheNewRow()
+        {
+            var grid = Ui.Grid(c => new NumericUpDownEmbeddedControl(), new[] { "1" }, new[] { "2" });
+            using (grid.FindForm())
+            {
+                Ui.ClickCell(grid, 1, 0);
+                grid.TlvItems.Clear();
+                grid.TlvItems.Add(new TLVItem(new[] { "7" }));
+                Assert.Equal(7, grid.Controls.OfType<NumericUpDownEmbeddedControl>().Single().Value);
             }
         }
     }

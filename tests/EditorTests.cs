@@ -167,8 +167,9 @@ namespace BranoNex.Tests
                 spinner.ConditionalAcceptance = true;
                 Ui.Call(spinner, "OnKeyUp", new KeyEventArgs(Keys.Shift | Keys.Down));
                 Assert.Equal("8", grid.Items[0].Text);
-                spinner.Text = "3";
+                spinner.Controls.OfType<TextBox>().Single().SelectedText = "3";
                 Ui.Key(spinner, Keys.Escape);
+                Assert.Equal("8.0", spinner.Text);
                 Assert.Equal(8, spinner.Value);
                 spinner.Text = "3";
                 Ui.Key(spinner, Keys.Return);

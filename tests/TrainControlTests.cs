@@ -50,6 +50,8 @@ namespace BranoNex.Tests
         public void AReversalWhileMovingIsRefusedWhenProtected()
         {
             var train = new TrainControl();
+            var reports = new List<string>();
+            train.OnChanged += (s, what, dir, speed, e) => reports.Add(what + " " + dir);
             using (Ui.Show(train))
             {
                 Radio(train, "F").PerformClick();
@@ -57,6 +59,7 @@ namespace BranoNex.Tests
                 Radio(train, "R").PerformClick();
                 Assert.Equal(Direction.forward, train.Direction);
                 Assert.True(Radio(train, "F").Checked);
+                Assert.Equal(new[] { "direction forward", "speed forward" }, reports);
 
                 train.ProtectReversal = false;
                 Radio(train, "R").PerformClick();
