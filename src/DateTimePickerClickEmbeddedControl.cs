@@ -318,7 +318,7 @@ namespace BranoNex
 
         public event GallavoListView.JsonEventHandler Accept;
         public event GallavoListView.MouseEventHandlerExtra GallavoMouseDown;
-        private bool closedup;
+        private bool closedup = true;
         public DescendantDateTimePicker()
         {
             CloseUp += new EventHandler(CcCloseUp);
@@ -356,6 +356,15 @@ namespace BranoNex
 
         private void CcVisibleChanged(object? sender, EventArgs e)
         {
+        }
+
+        /// <summary>
+        /// Mono's calendar takes the focus as it opens, before DropDown is raised; on Windows the
+        /// picker keeps it. Once DropDown has had its turn, only a real leaving is reported.
+        /// </summary>
+        protected override void OnLostFocus(EventArgs e)
+        {
+            BeginInvoke((MethodInvoker)delegate { if (closedup) base.OnLostFocus(e); });
         }
         private void CcCloseUp(object? sender, EventArgs e)
         {

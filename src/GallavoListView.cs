@@ -355,6 +355,15 @@ namespace BranoNex
             Event_MouseAction(sender, new MouseEventArgs(e.Button, e.Clicks, MousePosition.X, MousePosition.Y, e.Delta));
         }
 
+        /// <summary>
+        /// Windows' list view wants every arrow key but Alt ones; Mono's only the bare ones, and
+        /// would leave the rest to the form, which moves the focus out of the grid.
+        /// </summary>
+        protected override bool IsInputKey(Keys keyData) {
+            Keys key = keyData & Keys.KeyCode;
+            return (keyData & Keys.Alt) == 0 && (key == Keys.Up || key == Keys.Down || key == Keys.Left || key == Keys.Right) || base.IsInputKey(keyData);
+        }
+
         protected override void OnHandleCreated(EventArgs e) {
             base.OnHandleCreated(e);
             Control header = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
@@ -477,16 +486,7 @@ namespace BranoNex
 
             foreach (EmbeddedObject eo in embeddedobjects) {
                 if (eo.control != null) {
-                    Rectangle r = getSubItmBound(eo.item, eo.column);
-
-
-                    // Rows whose top lies within one row height of the client top are moved up by
-                    // two heights. For example, height 17 and Y 10 gives Y -24.
-                    if (r.Y < r.Height) {
-                        r.Y -= (r.Height * 2);
-                    }
-
-                    eo.control.Bounds = r;
+                    eo.control.Bounds = EditorBounds(getSubItmBound(eo.item, eo.column));
                 }
             }
             for (int i = 0; i < TlvItems.Count; i++) {
@@ -494,15 +494,24 @@ namespace BranoNex
                 for (int j = 0; j < tlvitem.SubItems.Count; j++) {
                     TLVSubitem tlvsubitemv = tlvitem.SubItems[j];
                     if (tlvsubitemv.pb != null) {
-                        Rectangle r = getSubItmBound(tlvsubitemv.LvItem, tlvsubitemv.Index);
                         //compensate for .net not keeping up.
-                        if (r.Y < r.Height) {
-                            r.Y -= (r.Height * 2);
-                        }
-                        tlvsubitemv.pb.Bounds = r;
+                        tlvsubitemv.pb.Bounds = EditorBounds(getSubItmBound(tlvsubitemv.LvItem, tlvsubitemv.Index));
                     }
                 }
             }
+        }
+
+        /// <summary>
+        /// Where an editor or picture stands over its cell, the same after a scroll and after a
+        /// repaint: 2 pixels inside it with GridLines on, so the grid lines stay visible. Rows whose
+        /// top lies within one row height of the client top, under the header, are moved up by
+        /// two heights. For example, height 17 and Y 10 gives Y -24.
+        /// </summary>
+        private Rectangle EditorBounds(Rectangle r) {
+            if (r.Y < r.Height) {
+                r.Y -= (r.Height * 2);
+            }
+            return GridLines ? new Rectangle(r.X + 2, r.Y, r.Width - 2, r.Height - 2) : r;
         }
 
         /// <summary>
@@ -1174,7 +1183,7 @@ namespace BranoNex
 
                     if (pb != null) {
 
-                        pb.Bounds = new Rectangle(e.Bounds.X + 2, e.Bounds.Y, e.Bounds.Width - 2, e.Bounds.Height - 2);
+                        pb.Bounds = EditorBounds(e.Bounds);
 
                         pb.Visible = true;
                         if (eo != null) {
@@ -1203,7 +1212,7 @@ namespace BranoNex
                 else {
                     if (eo != null) {
                         eo.control.Visible = true;
-                        eo.control.Bounds = new Rectangle(e.Bounds.X + 2, e.Bounds.Y, e.Bounds.Width - 2, e.Bounds.Height - 2);
+                        eo.control.Bounds = EditorBounds(e.Bounds);
                         if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
                             if (focussedSubitem.focussed == false) {
                                 eo.control.BackColor = coloreonotfocus;
@@ -1289,7 +1298,7 @@ namespace BranoNex
                 if (imageIndex >= 0) {
                     PictureBox pb = LVItem.SubItems[e.ColumnIndex].pb;
                     if (pb != null) {
-                        pb.Bounds = e.Bounds;
+                        pb.Bounds = EditorBounds(e.Bounds);
 
                         pb.Visible = true;
                         if (eo != null) {
@@ -1314,7 +1323,7 @@ namespace BranoNex
                 else {
                     if (eo != null) {
                         eo.control.Visible = true;
-                        eo.control.Bounds = e.Bounds;
+                        eo.control.Bounds = EditorBounds(e.Bounds);
 
                         if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
                             if (focussedSubitem.focussed == false) {
@@ -1494,6 +1503,8 @@ namespace BranoNex
             if (cc != null) {
                 eo.clickcontrol = cc.clickcontrol;
                 eo.clickcontrol.Visible = false;
+                // Mono's read-only text box raises DoubleClick for the second press; .NET a Click.
+                control.DoubleClick += new EventHandler(embeddedObject_Click);
             }
 
             embeddedobjects.Add(eo);

@@ -42,10 +42,16 @@ namespace BranoNex
             MouseDown += TLV_MouseDown;
             TextChanged += numericUpDown1_TextChanged;
             // The arrow keys step only through OnKeyUp, as on .NET Framework: Mono's base steps on
-            // any arrow before OnKeyDown sees it, and its edit box keeps its key releases to itself.
+            // any arrow before OnKeyDown sees it, and its edit box keeps its key releases and its
+            // clicks to itself (on .NET the edit box raises the spinner's clicks instead of its own).
             InterceptArrowKeys = false;
             foreach (Control child in Controls)
-                if (child is TextBox) child.KeyUp += (sender, e) => OnKeyUp(e);
+                if (child is TextBox)
+                {
+                    child.KeyUp += (sender, e) => OnKeyUp(e);
+                    child.Click += (sender, e) => OnClick(e);
+                    child.DoubleClick += (sender, e) => OnDoubleClick(e);
+                }
             if (gallavoListView != null)
             {
                 // A handler cannot be attached before the constructor finishes, so this branch

@@ -39,14 +39,24 @@ namespace User32Stub
         }
 
         /// <summary>
-        /// Moves a scroll bar as far as its range lets it; the list follows the bar's value.
+        /// A Details list scrolls vertically by whole rows, as on Windows: the row height; else 1.
         /// </summary>
-        private static void ScrollTo(ScrollBar bar, int value)
+        private static int Row(Control control)
+        {
+            ListView list = control as ListView;
+            return list != null && list.View == View.Details && list.Items.Count > 0 ? Math.Max(1, list.Items[0].Bounds.Height) : 1;
+        }
+
+        /// <summary>
+        /// Moves a scroll bar as far as its range lets it, to a whole step (Mono takes back a value
+        /// past its range); the list follows the bar's value.
+        /// </summary>
+        private static void ScrollTo(ScrollBar bar, int value, int step = 1)
         {
             if (bar == null || !bar.Visible)
                 return;
-            int last = Math.Max(bar.Minimum, bar.Maximum - bar.LargeChange + 1);
-            bar.Value = Math.Max(bar.Minimum, Math.Min(last, value));
+            int last = Math.Max(bar.Minimum, bar.Maximum - bar.LargeChange + 1) / step * step;
+            bar.Value = Math.Max(bar.Minimum, Math.Min(last, value / step * step));
         }
 
         public static IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam)
@@ -73,19 +83,21 @@ namespace User32Stub
             else if (msg == LVM_SCROLL)
             {
                 ScrollBar h = Bar(control, 0), v = Bar(control, 1);
+                int row = Row(control);
                 if (h != null && w != 0)
                     ScrollTo(h, h.Value + w);
                 if (v != null && l != 0)
-                    ScrollTo(v, v.Value + l);
+                    ScrollTo(v, v.Value + (int)Math.Round((double)l / row) * row, row);
                 result = new IntPtr(1);
             }
             else if (msg == WM_VSCROLL && Bar(control, 1) != null)
             {
                 ScrollBar v = Bar(control, 1);
+                int row = Row(control), page = Math.Max(row, v.LargeChange / row * row);
                 if (w == SB_PAGEUP || w == SB_PAGEDOWN)
-                    ScrollTo(v, v.Value + (w == SB_PAGEUP ? -v.LargeChange : v.LargeChange));
+                    ScrollTo(v, v.Value + (w == SB_PAGEUP ? -page : page), row);
                 else if (w == SB_TOP || w == SB_BOTTOM)
-                    ScrollTo(v, w == SB_TOP ? v.Minimum : v.Maximum);
+                    ScrollTo(v, w == SB_TOP ? v.Minimum : v.Maximum, row);
             }
             else if (msg == WM_SYSKEYDOWN && w == VK_DOWN && control is DateTimePicker)
             {

@@ -178,6 +178,24 @@ namespace BranoNex.Tests
             }
         }
 
+        [Fact]
+        public void AClickIntoASpinnersEditBoxFocusesItsCellWhereTypedTextIsWrittenOnReturn()
+        {
+            var grid = Ui.Grid(c => new NumericUpDownEmbeddedControl(), new[] { "1" }, new[] { "2" });
+            using (grid.FindForm())
+            {
+                Ui.ClickCell(grid, 0, 0);
+                var spinner = Editor<NumericUpDownEmbeddedControl>(grid, 1);
+                var box = spinner.Controls.OfType<TextBox>().Single();
+                Ui.Click(box);
+                Assert.Equal(1, grid.Focussedsubitem.row);
+                box.Select(1, 0);
+                box.SelectedText = "5";
+                Ui.Key(spinner, Keys.Return);
+                Assert.Equal("25", grid.Items[1].Text);
+            }
+        }
+
         /// <summary>
         /// A click on a click editor's display, as the grid takes it: the click timer, then the
         /// swap to the editing control.
@@ -247,6 +265,24 @@ namespace BranoNex.Tests
         }
 
         [Fact]
+        public void TwoPressesOnAClickCellNotYetSwappedInRaiseDoubleClickAndActionSelection()
+        {
+            var grid = Ui.Grid(c => new ComboBoxClickEmbeddedControl(), new[] { "red" });
+            var reports = new List<string>();
+            grid.DoubleClick += (s, a, e) => reports.Add("double");
+            grid.ActionSelection += (s, a) => reports.Add("action");
+            using (grid.FindForm())
+            {
+                var display = Editor<ComboBoxClickEmbeddedControl>(grid, 0);
+                Ui.Click(display);
+                // As Mono's read-only text box takes a second press.
+                Ui.Call(display, "OnDoubleClick", EventArgs.Empty);
+                Ui.Pump(300);
+                Assert.Equal(new[] { "double", "action" }, reports);
+            }
+        }
+
+        [Fact]
         public void DatePickerOpensOnSpaceAndWritesItsFormatOnReturn()
         {
             var grid = Ui.Grid(c => new DateTimePickerClickEmbeddedControl(), new[] { "2024-03-05 14:07:09" }, new[] { "no date" });
@@ -261,9 +297,9 @@ namespace BranoNex.Tests
                 picker.DropDown += (s, e) => drops++;
                 OpenClickEditor(grid, display);
                 Ui.Key(picker, Keys.Space);
+                Ui.Pump(200);
                 Assert.Equal(1, drops);
-                Ui.Key(picker, Keys.Escape);
-                OpenClickEditor(grid, display);
+                Assert.True(picker.Visible);
                 picker.Value = new DateTime(2025, 12, 24, 8, 30, 0);
                 Ui.Key(picker, Keys.Return);
                 Assert.Equal("2025-12-24 08:30:00", grid.Items[0].Text);

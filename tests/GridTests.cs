@@ -138,6 +138,46 @@ namespace BranoNex.Tests
         }
 
         [Fact]
+        public void AtTheEndNoEditorOrPictureCoversTheHeaderAndARepaintKeepsTheirPlaces()
+        {
+            var grid = Ui.Grid(c => c == 0 ? new TextBoxEmbeddedControl() : null, Rows(40, 2));
+            grid.GridLines = true;
+            var images = new ImageList();
+            images.Images.Add(new System.Drawing.Bitmap(16, 16));
+            grid.gallavoImageList = images;
+            using (grid.FindForm())
+            {
+                foreach (TLVItem item in grid.TlvItems)
+                    item.SubItems[1].ImageIndex = 0;
+                grid.ScrollV(GallavoListView.scrollvmode.end);
+                var placed = grid.Controls.Cast<Control>().Select(c => c.Bounds).ToList();
+                grid.Refresh();
+                Ui.Pump(100);
+                var header = Ui.Get<Control>(grid, "header_control");
+                var parts = grid.Controls.Cast<Control>().Where(c => c != header).ToList();
+                Assert.Equal(placed.Where(b => b != header.Bounds), parts.Select(c => c.Bounds));
+                Assert.DoesNotContain(parts, c => c.Visible && c.Bounds.IntersectsWith(header.Bounds));
+            }
+        }
+
+        [Fact]
+        public void AModifiedArrowOnAPlainCellLeavesTheFocusInTheGrid()
+        {
+            var grid = Ui.Grid(c => null, Rows(3, 2));
+            var form = grid.FindForm();
+            form.Controls.Add(new TextBox { Top = 200 });
+            using (form)
+            {
+                Ui.ClickCell(grid, 0, 0);
+                grid.Focus();
+                // As the program's message loop takes the key before the grid.
+                var down = Message.Create(grid.Handle, 0x100, (System.IntPtr)Keys.Down, System.IntPtr.Zero);
+                Ui.Holding(form, "shift", () => grid.PreProcessMessage(ref down));
+                Assert.True(grid.Focused);
+            }
+        }
+
+        [Fact]
         public void AHeaderDragKeepsTheFocusedCellOnItsColumnOnceTheTimerHasRun()
         {
             var grid = Ui.Grid(c => null, Rows(3, 3));
