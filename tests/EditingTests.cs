@@ -50,7 +50,7 @@ namespace BranoNex.Tests
         [Fact]
         public void AClickAwayRevertsAnIncompleteEditThatTheArrowsLedInto()
         {
-            var grid = Ui.Grid(c => c == 0 ? new NumericUpDownEmbeddedControl() { ConditionalAcceptance = true } : null, new[] { "22", "a" }, new[] { "33", "b" });
+            var grid = Ui.Grid(c => c == 0 ? new NumericUpDownEmbeddedControl { ConditionalAcceptance = true } : null, new[] { "22", "a" }, new[] { "33", "b" });
             using (grid.FindForm())
             {
                 var spinner = grid.Controls.OfType<NumericUpDownEmbeddedControl>().First();
