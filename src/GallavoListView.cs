@@ -505,10 +505,12 @@ namespace BranoNex
         /// Where an editor or picture stands over its cell, the same after a scroll and after a
         /// repaint: 2 pixels inside it with GridLines on, so the grid lines stay visible. Rows whose
         /// top lies within one row height of the client top, under the header, are moved up by
-        /// two heights. For example, height 17 and Y 10 gives Y -24.
+        /// two heights. For example, height 17 and Y 10 gives Y -24. Where the header is a control
+        /// (under Mono), taller than a row, the rows whose top lies above its bottom.
         /// </summary>
         private Rectangle EditorBounds(Rectangle r) {
-            if (r.Y < r.Height) {
+            Control header = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
+            if (r.Y < Math.Max(r.Height, header != null ? header.Bottom : 0)) {
                 r.Y -= (r.Height * 2);
             }
             return GridLines ? new Rectangle(r.X + 2, r.Y, r.Width - 2, r.Height - 2) : r;

@@ -48,14 +48,14 @@ namespace User32Stub
         }
 
         /// <summary>
-        /// Moves a scroll bar as far as its range lets it, to a whole step (Mono takes back a value
-        /// past its range); the list follows the bar's value.
+        /// Moves a scroll bar to a whole step, or to the end of its range, which shows the last row
+        /// whole (Mono takes back a value past its range); the list follows the bar's value.
         /// </summary>
         private static void ScrollTo(ScrollBar bar, int value, int step = 1)
         {
             if (bar == null || !bar.Visible)
                 return;
-            int last = Math.Max(bar.Minimum, bar.Maximum - bar.LargeChange + 1) / step * step;
+            int last = Math.Max(bar.Minimum, bar.Maximum - bar.LargeChange + 1);
             bar.Value = Math.Max(bar.Minimum, Math.Min(last, value / step * step));
         }
 

@@ -157,6 +157,10 @@ namespace BranoNex.Tests
                 var parts = grid.Controls.Cast<Control>().Where(c => c != header).ToList();
                 Assert.Equal(placed.Where(b => b != header.Bounds), parts.Select(c => c.Bounds));
                 Assert.DoesNotContain(parts, c => c.Visible && c.Bounds.IntersectsWith(header.Bounds));
+                // A height at which the end of Mono's range lies between whole rows.
+                grid.Height = 148;
+                grid.ScrollV(GallavoListView.scrollvmode.end);
+                Assert.True(grid.ClientRectangle.Contains(grid.Items[39].Bounds));
             }
         }
 
