@@ -96,6 +96,8 @@ namespace BranoNex
         private Click click = new Click();
 
         private System.Windows.Forms.Control nexttabcontrol = null;
+        // The header as a control: under Mono; on Windows it is none.
+        private System.Windows.Forms.Control headercontrol = null;
 
         private bool once = false;
         /// <summary>
@@ -366,10 +368,10 @@ namespace BranoNex
 
         protected override void OnHandleCreated(EventArgs e) {
             base.OnHandleCreated(e);
-            Control header = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
-            if (header != null) {
-                header.MouseMove -= new MouseEventHandler(ListView_MouseMove);
-                header.MouseMove += new MouseEventHandler(ListView_MouseMove);
+            headercontrol = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
+            if (headercontrol != null) {
+                headercontrol.MouseMove -= new MouseEventHandler(ListView_MouseMove);
+                headercontrol.MouseMove += new MouseEventHandler(ListView_MouseMove);
             }
         }
 
@@ -509,8 +511,7 @@ namespace BranoNex
         /// (under Mono), taller than a row, the rows whose top lies above its bottom.
         /// </summary>
         private Rectangle EditorBounds(Rectangle r) {
-            Control header = Control.FromHandle(SendMessage(Handle, LVM_GETHEADER, 0, 0));
-            if (r.Y < Math.Max(r.Height, header != null ? header.Bottom : 0)) {
+            if (r.Y < Math.Max(r.Height, headercontrol != null ? headercontrol.Bottom : 0)) {
                 r.Y -= (r.Height * 2);
             }
             return GridLines ? new Rectangle(r.X + 2, r.Y, r.Width - 2, r.Height - 2) : r;
