@@ -40,6 +40,8 @@ namespace BranoNex
             set
             {
                 direction = value;
+                // A direction set here counts as the previous one for the next click.
+                previousDirection = value;
                 if (!internalblock)
                 {
                     // Keeps radioButton_CheckedChanged from treating this programmatic check as a
@@ -240,9 +242,8 @@ namespace BranoNex
 
         private void TrainControl_Load(object sender, EventArgs e)
         {
-            // Matches the S button that is checked at start, so the first F or R is not treated as
-            // a reversal.
-            direction = Direction.stop;
+            // Matches the button that is checked at start (S, unless Direction was set before), so
+            // the first F or R is judged against the direction shown.
             previousDirection = this.Direction;
 
         }
@@ -268,7 +269,6 @@ namespace BranoNex
 
         private void multiNumericUpDown1_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
-            MessageBox.Show("Key preview");
             if (e.KeyCode == Keys.F)
             {
                 radioButtonF.PerformClick();

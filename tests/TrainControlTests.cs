@@ -64,6 +64,18 @@ namespace BranoNex.Tests
                 train.ProtectReversal = false;
                 Radio(train, "R").PerformClick();
                 Assert.Equal(Direction.reverse, train.Direction);
+
+                train.ProtectReversal = true;
+                train.SpeedAndDirection(5, Direction.forward);
+                Radio(train, "R").PerformClick();
+                Assert.Equal(Direction.forward, train.Direction);
+            }
+            var setBeforeLoad = new TrainControl { Direction = Direction.forward, Speed = 5 };
+            using (Ui.Show(setBeforeLoad))
+            {
+                Radio(setBeforeLoad, "R").PerformClick();
+                Assert.Equal(Direction.forward, setBeforeLoad.Direction);
+                Assert.True(Radio(setBeforeLoad, "F").Checked);
             }
         }
     }
