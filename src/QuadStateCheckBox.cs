@@ -143,11 +143,14 @@ namespace BranoNex
         #region OnCreateControl
         protected override void OnCreateControl()
         {
-            // Every state change is also drawn through ImageIndex, so creation resets both to
-            // unchecked and turns the base control into a flat borderless button that shows only
-            // the image.
-            this.Checked = false;
-            this.ImageIndex = (int)CheckedState.UnChecked;
+            // Every state change is also drawn through ImageIndex, so creation sets both to
+            // unchecked, unless a state was loaded before, and turns the base control into a flat
+            // borderless button that shows only the image.
+            if (this.ImageIndex < 0)
+            {
+                this.Checked = false;
+                this.ImageIndex = (int)CheckedState.UnChecked;
+            }
             this.TextImageRelation = TextImageRelation.ImageBeforeText;
             this.Appearance = Appearance.Button;
             this.FlatStyle = FlatStyle.Flat;

@@ -235,8 +235,12 @@ namespace BranoNex
 
         protected override void OnCreateControl()
         {
-            this.Checked = false;
-            this.ImageIndex = (int)CheckedStateMode.UnChecked;
+            // A state loaded before the control was created is kept.
+            if (this.ImageIndex < 0)
+            {
+                this.Checked = false;
+                this.ImageIndex = (int)CheckedStateMode.UnChecked;
+            }
             this.TextImageRelation = TextImageRelation.ImageBeforeText;
             this.Appearance = Appearance.Button;
             this.FlatStyle = FlatStyle.Flat;

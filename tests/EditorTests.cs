@@ -136,6 +136,9 @@ namespace BranoNex.Tests
                 Assert.Equal(CheckState.Indeterminate, Editor<TriStateCheckBoxEmbeddedControl>(grid, 1).CheckState);
                 ClickCycle(grid, Editor<TriStateCheckBoxEmbeddedControl>(grid, 0), "True", "Null", "False");
             }
+            var setBeforeCreation = new TriStateCheckBox { CheckState = CheckState.Checked };
+            using (Ui.Show(setBeforeCreation))
+                Assert.Equal(CheckState.Checked, setBeforeCreation.CheckState);
         }
 
         [Fact]
