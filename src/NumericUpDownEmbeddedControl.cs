@@ -394,28 +394,28 @@ namespace BranoNex
             oneupdownbuttons = false;
             NUDbutton = false;
 
-            // Any modified key, and the bare modifier keys below, is routed to OnKeyUp processing
-            // rather than OnKeyDown. Their real handling happens on key release.
+            // Any modified key, and the bare modifier keys below, only raises KeyDown here. Their
+            // real handling happens in OnKeyUp, on key release.
             if ((e.Modifiers & Keys.Shift) == Keys.Shift || (e.Modifiers & Keys.Control) == Keys.Control || (e.Modifiers & Keys.Alt) == Keys.Alt)
             {
-                base.OnKeyUp(e);
+                base.OnKeyDown(e);
                 return;
             }
 
             if (e.KeyCode == Keys.ShiftKey)
             {
-                base.OnKeyUp(e);
+                base.OnKeyDown(e);
                 return;
             }
             if (e.KeyCode == Keys.ControlKey)
             {
-                base.OnKeyUp(e);
+                base.OnKeyDown(e);
                 return;
             }
 
             if (e.KeyCode == Keys.Alt)
             {
-                base.OnKeyUp(e);
+                base.OnKeyDown(e);
                 return;
             }
 
