@@ -52,6 +52,7 @@ namespace BranoNex
                         CheckBoxRenderer.DrawCheckBox(g, new Point(0, 1), CheckBoxState.CheckedNormal);
                         break;
                 }
+                g.Dispose();
                 this.ImageList.Images.Add(b);
             }
             // The base ThreeState is set directly, because the public ThreeState property hides
@@ -150,7 +151,8 @@ namespace BranoNex
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, this.Width, this.Height);
+            using (SolidBrush brush = new SolidBrush(this.BackColor))
+                e.Graphics.FillRectangle(brush, 0, 0, this.Width, this.Height);
             if (EmbeddedControl)
             {
                 int x,y;
@@ -159,7 +161,9 @@ namespace BranoNex
                 x = halfWidth > 8 ? halfWidth - 8 : 0;
                 y = halfHeight > 8 ? halfHeight - 8 : 0;
                 // Throws unless ImageIndex is 0 or 1.
-                e.Graphics.DrawImage(this.ImageList.Images[this.ImageIndex], new Point(x, y));
+                // The image list hands out a copy of the image, released once drawn.
+                using (Image image = this.ImageList.Images[this.ImageIndex])
+                    e.Graphics.DrawImage(image, new Point(x, y));
             }
             else
                 base.OnPaint(e);

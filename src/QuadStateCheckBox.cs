@@ -81,7 +81,8 @@ namespace BranoNex
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, this.Width, this.Height);
+            using (SolidBrush brush = new SolidBrush(this.BackColor))
+                e.Graphics.FillRectangle(brush, 0, 0, this.Width, this.Height);
             if (EmbeddedControl)
             {
                 int x,y;
@@ -93,7 +94,9 @@ namespace BranoNex
                 y = halfHeight > 8 ? halfHeight - 8 : 0;
                 // Throws if ImageIndex lies outside the four images, so ImageIndex must never be
                 // set beyond 3.
-                e.Graphics.DrawImage(this.ImageList.Images[this.ImageIndex], new Point(x, y));
+                // The image list hands out a copy of the image, released once drawn.
+                using (Image image = this.ImageList.Images[this.ImageIndex])
+                    e.Graphics.DrawImage(image, new Point(x, y));
             }
             else
                 base.OnPaint(e);
@@ -120,7 +123,7 @@ namespace BranoNex
                     break;
 
                 case (int)CheckedState.MixedUnChecked:
-                        g.DrawRectangle(new Pen(Brushes.Red), 0, 1, 13, 13);
+                        g.DrawRectangle(Pens.Red, 0, 1, 13, 13);
                         g.FillRectangle(Brushes.Red, 3, 4, 8, 8);
                         break;
 
@@ -129,6 +132,7 @@ namespace BranoNex
                             g, new Point(0, 1), CheckBoxState.MixedHot);
                     break;
                 }
+                g.Dispose();
                 this.ImageList.Images.Add(b);
             }
         }

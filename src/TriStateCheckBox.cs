@@ -129,7 +129,8 @@ namespace BranoNex
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            e.Graphics.FillRectangle(new SolidBrush(this.BackColor), 0, 0, this.Width, this.Height);
+            using (SolidBrush brush = new SolidBrush(this.BackColor))
+                e.Graphics.FillRectangle(brush, 0, 0, this.Width, this.Height);
             if (EmbeddedControl)
             {
                 int x,y;
@@ -139,7 +140,9 @@ namespace BranoNex
                 // by 10 control draws it at 2, 0.
                 x = halfWidth > 8 ? halfWidth - 8 : 0;
                 y = halfHeight > 8 ? halfHeight - 8 : 0;
-                e.Graphics.DrawImage(this.ImageList.Images[this.ImageIndex], new Point(x, y));
+                // The image list hands out a copy of the image, released once drawn.
+                using (Image image = this.ImageList.Images[this.ImageIndex])
+                    e.Graphics.DrawImage(image, new Point(x, y));
             }
             else
                 base.OnPaint(e);
@@ -212,12 +215,12 @@ namespace BranoNex
                         break;
 
                     case (int)CheckedStateMode.MixedUnChecked:
-                        g.DrawRectangle(new Pen(Brushes.Plum), 0, 1, 13, 13);
+                        g.DrawRectangle(Pens.Plum, 0, 1, 13, 13);
                         g.FillRectangle(Brushes.Plum, 3, 4, 8, 8);
                         break;
 
                     case (int)CheckedStateMode.MixedChecked:
-                        g.DrawRectangle(new Pen(Brushes.Aqua), 0, 1, 13, 13);
+                        g.DrawRectangle(Pens.Aqua, 0, 1, 13, 13);
                         g.FillRectangle(Brushes.Aqua, 3, 4, 8, 8);
                         break;
 
@@ -226,6 +229,7 @@ namespace BranoNex
                             g, new Point(0, 1), CheckBoxState.MixedNormal);
                         break;
                 }
+                g.Dispose();
                 this.ImageList.Images.Add(b);
             }
             // The base ThreeState is set directly, because the public ThreeState property hides it
