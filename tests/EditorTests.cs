@@ -115,6 +115,9 @@ namespace BranoNex.Tests
                 Ui.Pump(SystemInformation.DoubleClickTime + 300);
                 Assert.Equal("true", grid.Items[0].Text);
             }
+            var setBeforeCreation = new GallavoCheckBox { Checked = true };
+            using (Ui.Show(setBeforeCreation))
+                Assert.True(setBeforeCreation.Checked);
         }
 
         private static void ClickCycle(GallavoListView grid, Control box, params string[] expected)
