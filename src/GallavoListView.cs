@@ -957,15 +957,15 @@ namespace BranoNex
                         columnsreorderedflag.ClearFlag(MethodBase.GetCurrentMethod().Name);
                     }
 
-                    int originalCol = Focussedsubitem.column;
-                    int coval = -1;
-                    if (Colord != null && originalCol >= 0 && originalCol < Colord.Length) {
-                        coval = Colord[originalCol];
+                    int displayColumn = Focussedsubitem.column;
+                    int originalColumn = -1;
+                    if (Colord != null && displayColumn >= 0 && displayColumn < Colord.Length) {
+                        originalColumn = Colord[displayColumn];
                     }
 
                     updateOrderArrays();
-                    if (ReverseColord != null && coval >= 0 && originalCol >= 0 && coval < ReverseColord.Length) {
-                        Focussedsubitem.column = ReverseColord[coval];
+                    if (ReverseColord != null && originalColumn >= 0 && displayColumn >= 0 && originalColumn < ReverseColord.Length) {
+                        Focussedsubitem.column = ReverseColord[originalColumn];
                     }
 
 
@@ -1155,12 +1155,12 @@ namespace BranoNex
             if (e == null || e.Item == null || Colord == null || ReverseColord == null) {
                 return;
             }
-            int newrow = e.Item.Index;
-            int newcol = e.ColumnIndex;
+            int row = e.Item.Index;
+            int column = e.ColumnIndex;
             // e.ColumnIndex is the original column, so ReverseColord gives its display position
             // for comparison with focussedSubitem.column.
-            int origCol = ReverseColord[e.ColumnIndex];
-            if (newcol < 0) {
+            int displayColumn = ReverseColord[e.ColumnIndex];
+            if (column < 0) {
                 return;
             }
 
@@ -1171,18 +1171,18 @@ namespace BranoNex
 
             EmbeddedObject eo = getEmbeddedObjectBasedOnItem(e.Item, e.ColumnIndex);
 
-            TLVItem LVItem = TlvItems.GetTLVItem(e.Item);
-            if (LVItem == null || newcol >= LVItem.SubItems.Count) {
+            TLVItem tlvItem = TlvItems.GetTLVItem(e.Item);
+            if (tlvItem == null || column >= tlvItem.SubItems.Count) {
                 return;
             }
-            int imageIndex = LVItem.SubItems[e.ColumnIndex].ImageIndex;
+            int imageIndex = tlvItem.SubItems[e.ColumnIndex].ImageIndex;
 
 
             if (GridLines == true) {
 
                 if (imageIndex >= 0) {
 
-                    PictureBox pb = LVItem.SubItems[e.ColumnIndex].pb;
+                    PictureBox pb = tlvItem.SubItems[e.ColumnIndex].pb;
 
                     if (pb != null) {
 
@@ -1193,7 +1193,7 @@ namespace BranoNex
                             eo.control.Visible = false;
                         }
 
-                        if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                        if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                             if (focussedSubitem.focussed == true) {
                                 pb.BackColor = Colorimagefocus;
                             }
@@ -1203,7 +1203,7 @@ namespace BranoNex
                         }
 
                         else {
-                            if (focussedSubitem.row == newrow && focussedSubitem.selected && focussedSubitem.focussed) {
+                            if (focussedSubitem.row == row && focussedSubitem.selected && focussedSubitem.focussed) {
                                 pb.BackColor = Colorimageselect;
                             }
                         }
@@ -1216,7 +1216,7 @@ namespace BranoNex
                     if (eo != null) {
                         eo.control.Visible = true;
                         eo.control.Bounds = EditorBounds(e.Bounds);
-                        if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                        if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                             if (focussedSubitem.focussed == false) {
                                 eo.control.BackColor = coloreonotfocus;
                             }
@@ -1242,7 +1242,7 @@ namespace BranoNex
                             }
                         }
                         else {
-                            if (focussedSubitem.row == newrow && focussedSubitem.selected && focussedSubitem.focussed) {
+                            if (focussedSubitem.row == row && focussedSubitem.selected && focussedSubitem.focussed) {
                                 if (eo.originalcontrol is IGallavoClickControl) {
                                     eo.control.BackColor = colorccselect;
                                 }
@@ -1256,9 +1256,9 @@ namespace BranoNex
                     else {
                         //Draw the subitem text manually to preserve the 
                         //default GridLine drawing.
-                        if (((focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) || (focussedSubitem.row == newrow && focussedSubitem.selected))) {
+                        if (((focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) || (focussedSubitem.row == row && focussedSubitem.selected))) {
                             Rectangle bounds;
-                            if (newcol == 0) {
+                            if (column == 0) {
                                 // For column 0, SubItems[0].Bounds covers the whole row, so its
                                 // own bounds are rebuilt from the column widths.
                                 bounds = GetSubItemBoundsColumnZero(e.Item);
@@ -1266,7 +1266,7 @@ namespace BranoNex
                             else {
                                 bounds = e.SubItem.Bounds;
                             }
-                            if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                            if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                                 if (focussedSubitem.focussed == false) {
                                     e.Graphics.FillRectangle(new SolidBrush(Color.LightGray), bounds);
                                     e.Graphics.DrawString(e.SubItem.Text, this.Font, new SolidBrush(e.SubItem.ForeColor), bounds);
@@ -1279,7 +1279,7 @@ namespace BranoNex
                             }
                             else {
                                 //show that the subitem is selected even though it will be focussed.
-                                if (focussedSubitem.row == newrow && focussedSubitem.selected) {
+                                if (focussedSubitem.row == row && focussedSubitem.selected) {
                                     e.Graphics.FillRectangle(new SolidBrush(SystemColors.Highlight), bounds);
                                     e.Graphics.DrawString(e.SubItem.Text, this.Font, new SolidBrush(e.SubItem.ForeColor), bounds);
                                 }
@@ -1299,7 +1299,7 @@ namespace BranoNex
             }
             else {
                 if (imageIndex >= 0) {
-                    PictureBox pb = LVItem.SubItems[e.ColumnIndex].pb;
+                    PictureBox pb = tlvItem.SubItems[e.ColumnIndex].pb;
                     if (pb != null) {
                         pb.Bounds = EditorBounds(e.Bounds);
 
@@ -1308,7 +1308,7 @@ namespace BranoNex
                             eo.control.Visible = false;
                         }
 
-                        if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                        if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                             if (focussedSubitem.focussed == true) {
                                 pb.BackColor = Colorimagefocus;
                             }
@@ -1317,7 +1317,7 @@ namespace BranoNex
                             }
                         }
                         else {
-                            if (focussedSubitem.row == newrow && focussedSubitem.selected && focussedSubitem.focussed) {
+                            if (focussedSubitem.row == row && focussedSubitem.selected && focussedSubitem.focussed) {
                                 pb.BackColor = Colorimageselect;
                             }
                         }
@@ -1328,7 +1328,7 @@ namespace BranoNex
                         eo.control.Visible = true;
                         eo.control.Bounds = EditorBounds(e.Bounds);
 
-                        if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                        if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                             if (focussedSubitem.focussed == false) {
                                 eo.control.BackColor = coloreonotfocus;
                             }
@@ -1352,7 +1352,7 @@ namespace BranoNex
                             }
                         }
                         else {
-                            if (focussedSubitem.row == newrow && focussedSubitem.selected && focussedSubitem.focussed) {
+                            if (focussedSubitem.row == row && focussedSubitem.selected && focussedSubitem.focussed) {
                                 if (eo.originalcontrol is IGallavoClickControl) {
                                     eo.control.BackColor = colorccselect;
                                 }
@@ -1366,15 +1366,15 @@ namespace BranoNex
                     else {
                         //Draw the subitem text manually to preserve the 
                         //default GridLine drawing.
-                        if (((focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) || (focussedSubitem.row == newrow && focussedSubitem.selected))) {
+                        if (((focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) || (focussedSubitem.row == row && focussedSubitem.selected))) {
                             Rectangle bounds;
-                            if (newcol == 0) {
+                            if (column == 0) {
                                 bounds = GetSubItemBoundsColumnZero(e.Item);
                             }
                             else {
                                 bounds = e.SubItem.Bounds;
                             }
-                            if (focussedSubitem.row == newrow && newcol < Colord.Length && focussedSubitem.column == origCol) {
+                            if (focussedSubitem.row == row && column < Colord.Length && focussedSubitem.column == displayColumn) {
                                 if (focussedSubitem.focussed == false) {
                                     e.Graphics.FillRectangle(new SolidBrush(Color.LightGray), bounds);
                                     e.Graphics.DrawString(e.SubItem.Text, this.Font, new SolidBrush(e.SubItem.ForeColor), bounds);
@@ -1387,7 +1387,7 @@ namespace BranoNex
                             }
                             else {
                                 //show that the subitem is selected even though it will be focussed.
-                                if (focussedSubitem.row == newrow && focussedSubitem.selected) {
+                                if (focussedSubitem.row == row && focussedSubitem.selected) {
                                     e.Graphics.FillRectangle(new SolidBrush(SystemColors.Highlight), bounds);
                                     e.Graphics.DrawString(e.SubItem.Text, this.Font, new SolidBrush(e.SubItem.ForeColor), bounds);
                                 }
@@ -1737,7 +1737,7 @@ namespace BranoNex
             }
 
 
-            int originalrow = focussedSubitem.row;
+            int previousrow = focussedSubitem.row;
 
             int[] roword = GetRowOrder();
             int[] colord = GetColumnOrder();
@@ -1883,12 +1883,12 @@ namespace BranoNex
                     lastcontrol = eolastcontrol = eo.control;
                     eo.control.Focus();
                     eo.control.Invalidate();
-                    RedrawItems(originalrow, focussedSubitem.row);
+                    RedrawItems(previousrow, focussedSubitem.row);
                     return;
                 }
             }
             this.Focus();
-            RedrawItems(originalrow, focussedSubitem.row);
+            RedrawItems(previousrow, focussedSubitem.row);
         }
 
 
@@ -2030,7 +2030,7 @@ namespace BranoNex
             }
 
 
-            int originalrow = focussedSubitem.row;
+            int previousrow = focussedSubitem.row;
             if (focussedSubitem.row != -1 && focussedSubitem.column != -1) {
                 ListViewItem lvi = Items[focussedSubitem.row];
                 int rowct = Items.Count;
@@ -2173,7 +2173,7 @@ namespace BranoNex
             foreach (EmbeddedObject eo in embeddedobjects) {
                 if (Roword[eo.row] == focussedSubitem.row && eo.column == Colord[focussedSubitem.column]) {
                     lastcontrol = eolastcontrol = eo.control;
-                    RedrawItems(originalrow, focussedSubitem.row);
+                    RedrawItems(previousrow, focussedSubitem.row);
 
                     eo.control.Invalidate();
                     eo.control.Focus();
@@ -2182,7 +2182,7 @@ namespace BranoNex
             }
             this.Focus();
 
-            RedrawItems(originalrow, focussedSubitem.row);
+            RedrawItems(previousrow, focussedSubitem.row);
         }
 
 
@@ -2553,16 +2553,16 @@ namespace BranoNex
             if (LastControl is IGallavoClickControl) {
                 return;
             }
-            IGallavoCustomControl lastcontroltec = LastControl as IGallavoCustomControl;
-            if (lastcontroltec != null && lastcontroltec.incompleteEdit) {
+            IGallavoCustomControl lastcustomcontrol = LastControl as IGallavoCustomControl;
+            if (lastcustomcontrol != null && lastcustomcontrol.incompleteEdit) {
 
                 EmbeddedObject eofrom = getEmbeddedObject(LastControl);
                 if (eofrom == null) {
                     return;
                 }
-                lastcontroltec.getTLVText(eofrom.tlvsubitem.LvSubItem);
+                lastcustomcontrol.getTLVText(eofrom.tlvsubitem.LvSubItem);
 
-                lastcontroltec.incompleteEdit = false;
+                lastcustomcontrol.incompleteEdit = false;
 
 
 
@@ -2932,17 +2932,17 @@ namespace BranoNex
             }
             ListViewItemSorter = comparer;
 
-            int originalrow = Focussedsubitem.row;
+            int previousrow = Focussedsubitem.row;
             int tlvrow = -1;
-            if (originalrow >= 0 && originalrow < ReverseRoword.Length) {
-                tlvrow = ReverseRoword[originalrow];
+            if (previousrow >= 0 && previousrow < ReverseRoword.Length) {
+                tlvrow = ReverseRoword[previousrow];
             }
 
             Sort();
 
             updateOrderArrays();
 
-            if (tlvrow >= 0 && originalrow >= 0 && tlvrow < Roword.Length) {
+            if (tlvrow >= 0 && previousrow >= 0 && tlvrow < Roword.Length) {
                 Focussedsubitem.row = Roword[tlvrow];
             }
 
