@@ -1548,12 +1548,8 @@ namespace BranoNex
         /// indices in the event come from the focused cell, not from eo.
         /// </summary>
         protected void d_OnBefore(object sender, EventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
             EmbeddedObject eo = null;
@@ -1591,12 +1587,8 @@ namespace BranoNex
         }
         public void d_OnDoubleClick(object sender, MouseEventArgs e) {
 
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -1682,12 +1674,8 @@ namespace BranoNex
         /// </summary>
         protected void d_OnTLVKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
 
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -1944,12 +1932,8 @@ namespace BranoNex
         /// indices.
         /// </summary>
         protected void SendActionedEvent(object sender) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -1986,12 +1970,8 @@ namespace BranoNex
         /// Without a focused cell, arrow keys do nothing here.
         /// </summary>
         public void d_OnGallavoKeyDown(object sender, System.Windows.Forms.KeyEventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2233,12 +2213,8 @@ namespace BranoNex
         /// text and skips AfterLabelEdit. Nothing happens while a cancel is running.
         /// </summary>
         protected void d_OnAccept(object sender, EventArgs e, string json = "") {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2324,12 +2300,8 @@ namespace BranoNex
         /// is ignored. The activated signal also clears the control's incomplete-edit state.
         /// </summary>
         public void d_OnCancel(object sender, EventArgs e, clearIncompleteEditSignal clear = clearIncompleteEditSignal.notActivated) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
             cancelling = true;
@@ -2377,12 +2349,8 @@ namespace BranoNex
         /// </summary>
         private void cc_lostfocus(object sender, EventArgs e) {
 
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2406,12 +2374,8 @@ namespace BranoNex
         /// embeddedObject_helper.
         /// </summary>
         private void revertclickcontrol(object sender, EventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2436,12 +2400,8 @@ namespace BranoNex
         /// selection. Alt-click selects at once.
         /// </summary>
         protected void listView_MouseDown(object sender, MouseEventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2584,12 +2544,8 @@ namespace BranoNex
         /// also moves the focused cell there.
         /// </summary>
         protected void d_OnGallavoMouseDown(object sender, MouseEventArgs e, bool setFocussedCoords = false) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2684,12 +2640,8 @@ namespace BranoNex
         /// Clicking an image cell focuses it. Alt-click also selects the row.
         /// </summary>
         public void pictureBoxObject_Click(object sender, System.EventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2787,12 +2739,8 @@ namespace BranoNex
         /// single and double clicks can be told apart.
         /// </summary>
         protected void embeddedObject_Click(object sender, EventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
@@ -2829,12 +2777,8 @@ namespace BranoNex
         /// BeforeLabelEdit and then swaps to its edit view.
         /// </summary>
         protected void embeddedObject_helper(object sender, EventArgs e) {
-            Control control;
-            Control snder = sender as Control;
-            if (snder != null) {
-                control = (Control)sender;
-            }
-            else {
+            Control control = sender as Control;
+            if (control == null) {
                 return;
             }
 
