@@ -21,7 +21,7 @@ namespace BranoNex
         /// Asks the native list view to fill an int array with column indices in display order.
         /// Used by GetColumnOrder.
         /// </summary>
-        private const int LVM_GETCOLUMNORDERARRAY = 0x1000 + 59;
+        private const int LVM_GETCOLUMNORDERARRAY = LVM_FIRST + 59;
         [DllImport("user32.dll")]
         private static extern int SendMessage(IntPtr hWnd, int wMsg, IntPtr wParam, IntPtr lParam);
 
@@ -113,7 +113,7 @@ namespace BranoNex
         /// Native list view and scroll-bar message codes. They are compared against incoming
         /// messages in WndProc.
         /// </summary>
-        private static int LVM_FIRST = 0x1000;
+        private const int LVM_FIRST = 0x1000;
         private static int LVM_SCROLL = LVM_FIRST + 20;
         private static int LVM_GETHEADER = LVM_FIRST + 31;
 
@@ -673,8 +673,7 @@ namespace BranoNex
                 return default(Rectangle);
             }
 
-            Rectangle rect = default(Rectangle);
-            rect = item.GetBounds(ItemBoundsPortion.Entire);
+            Rectangle rect = item.GetBounds(ItemBoundsPortion.Entire);
             int szsofar = rect.Left;
             int columnfound = -1;
 
@@ -693,9 +692,7 @@ namespace BranoNex
             if (columnfound == -1) {
                 return default(Rectangle);
             }
-            Rectangle r0;
-            r0 = new Rectangle(szsofar, rect.Top, this.Columns[columnfound].Width, rect.Height);
-            return r0;
+            return new Rectangle(szsofar, rect.Top, this.Columns[columnfound].Width, rect.Height);
         }
 
 
@@ -718,8 +715,7 @@ namespace BranoNex
 
             int i = 0;
             foreach (ColumnHeader clmnHeader in Columns) {
-                int j = displayorder[i];
-                clmnHeader.DisplayIndex = j;
+                clmnHeader.DisplayIndex = displayorder[i];
                 i += 1;
             }
             columnsreorderedflag.SetFlag(MethodBase.GetCurrentMethod().Name);
@@ -747,8 +743,7 @@ namespace BranoNex
                 if (eo.column >= Colord.Length) {
                     return null;
                 }
-                int newcol = eo.column;
-                if (eo.item == item && newcol == column) {
+                if (eo.item == item && eo.column == column) {
                     return eo;
                 }
             }
@@ -2244,9 +2239,7 @@ namespace BranoNex
             IGallavoCustomControl cc = eo.originalcontrol as IGallavoCustomControl;
             if (cc != null) {
                 String text = TlvItems[eo.row].SubItems[eo.column].Text;
-                if (cc != null) {
-                    cc.setTLVText(TlvItems[eo.row].SubItems[eo.column].LvSubItem);
-                }
+                cc.setTLVText(TlvItems[eo.row].SubItems[eo.column].LvSubItem);
                 bool cancellabeleditcalled = false;
                 if (AfterLabelEditCancelOrAccept != null && eo != null && !cancelling) {
                     TlvSIEventArgs siea1 = new TlvSIEventArgs();
@@ -2319,9 +2312,7 @@ namespace BranoNex
             }
             IGallavoCustomControl cc = eo.originalcontrol as IGallavoCustomControl;
             if (cc != null) {
-                if (cc != null) {
-                    cc.getTLVText(TlvItems[eo.row].SubItems[eo.column].LvSubItem);
-                }
+                cc.getTLVText(TlvItems[eo.row].SubItems[eo.column].LvSubItem);
                 if (clear == clearIncompleteEditSignal.activated) {
                     cc.incompleteEdit = false;
                 }
@@ -2552,12 +2543,12 @@ namespace BranoNex
             Mea = e;
             int row = -1;
             int col = -1;
-            EmbeddedObject eo_break = null;
+            EmbeddedObject eo = null;
             foreach (EmbeddedObject localeo in embeddedobjects) {
                 if (control == localeo.control || control == localeo.originalcontrol) {
                     row = localeo.row;
                     col = localeo.column;
-                    eo_break = localeo;
+                    eo = localeo;
                 }
             }
             if (row == -1 || col == -1) {
@@ -2574,7 +2565,6 @@ namespace BranoNex
 
             int returnedrow = -1;
             int returnedcolumn = -1;
-            EmbeddedObject eo = eo_break;
             if (eo == null) {
                 return;
             }
@@ -2903,8 +2893,7 @@ namespace BranoNex
         /// column changes.
         /// </summary>
         protected ListViewItemComparer GetListViewSorter(int columnIndex) {
-            ListViewItemComparer s;
-            s = (ListViewItemComparer)ListViewItemSorter;
+            ListViewItemComparer s = (ListViewItemComparer)ListViewItemSorter;
             if (s == null) {
                 s = new ListViewItemComparer();
             }
@@ -2931,14 +2920,13 @@ namespace BranoNex
         }
 
         public static string GallavoListViewVersion() {
-            string x = Assembly.GetExecutingAssembly().GetName().Version.ToString();
             Version version = Assembly.GetExecutingAssembly().GetName().Version;
             // Build is the number of days and Revision is half the number of seconds. For example,
             // Revision 3600 adds 7200 seconds, which is two hours.
             DateTime builddate = new DateTime(2000, 1, 1).Add(new TimeSpan(
             TimeSpan.TicksPerDay * version.Build + // days since 1 January 2000
             TimeSpan.TicksPerSecond * 2 * version.Revision)); // seconds since midnight, (multiply by 2 to get original) 
-            return "Version " + builddate.ToString("yyyy-MM-dd HH:mm:ss") + " " + x;
+            return "Version " + builddate.ToString("yyyy-MM-dd HH:mm:ss") + " " + version;
         }
 
         public Control FindFocusedControl() {
