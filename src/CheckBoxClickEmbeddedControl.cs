@@ -10,7 +10,7 @@ namespace BranoNex
     /// </summary>
     public class CheckBoxClickEmbeddedControl : TextBox, IGallavoCustomControl, IGallavoClickControl
     {
-        private readonly Control cb;
+        private readonly GallavoCheckBox cb;
         private GallavoListView tronlistview = null;
 
         public event GallavoListView.GallavoListViewEventHandler gallavoListView;
@@ -42,15 +42,9 @@ namespace BranoNex
             // EmbeddedControl is set on the checkbox so it can tell it is hosted in a cell.
             cb = new GallavoCheckBox() { CheckAlign = ContentAlignment.MiddleCenter, EmbeddedControl = true };
             cb.KeyDown += new KeyEventHandler(CcKeyDown);
-            // The cast always succeeds here, since cb was just built as a GallavoCheckBox; the
-            // null check only guards against a later change of type.
-            GallavoCheckBox tcb = cb as GallavoCheckBox;
-            if (tcb != null)
-            {
-                tcb.CheckedChanged += new EventHandler(CcCheckedChanged);
-                tcb.VisibleChanged += new EventHandler(CcVisibleChanged);
-                tcb.DoubleClick += new MouseEventHandler(CcDoubleClick);
-            }
+            cb.CheckedChanged += new EventHandler(CcCheckedChanged);
+            cb.VisibleChanged += new EventHandler(CcVisibleChanged);
+            cb.DoubleClick += new MouseEventHandler(CcDoubleClick);
             this.PreviewKeyDown += new PreviewKeyDownEventHandler(GallaVoKeyPreview);
             this.MouseDown += new MouseEventHandler(ActionGallavoMouseDown);
 
@@ -143,19 +137,16 @@ namespace BranoNex
 
         public void getTLVText(ListViewItem.ListViewSubItem subItem)
         {
-            string s = subItem.Text;
-            Text = s;
-            GallavoCheckBox cb0 = (GallavoCheckBox)cb;
+            Text = subItem.Text;
             // Only the exact text "True" gives a checked box; any other text, including "true" or
             // "1", shows unchecked.
-            cb0.Checked = subItem.Text == "True";
+            cb.Checked = subItem.Text == "True";
         }
 
         public void setTLVText(ListViewItem.ListViewSubItem subItem)
         {
-            GallavoCheckBox cb0 = (GallavoCheckBox)cb;
             // Keeps the shown text and the cell text equal after storing.
-            subItem.Text = Text = cb0.Checked ? "True" : "False";
+            subItem.Text = Text = cb.Checked ? "True" : "False";
         }
 
 

@@ -9,7 +9,7 @@ namespace BranoNex
     /// </summary>
     public class ComboBoxClickEmbeddedControl : TextBox, IGallavoCustomControl, IGallavoClickControl
     {
-        readonly Control cc;
+        readonly DescendantComboBox cc;
         public bool incompleteEdit { get { return false; } set { } }
         public ComboBoxClickEmbeddedControl()
         {
@@ -49,27 +49,21 @@ namespace BranoNex
         {
             if (!getdoneonce)
             {
-                var cmb = cc as DescendantComboBox;
-                if (cmb != null)
-                {
-                    // Adding one event to another copies its current invocation list, so this is a
-                    // snapshot, not a forwarding link.
-                    cmb.Accept += Accept;
-                    cmb.GallavoMouseDown += GallavoMouseDown;
-                    getdoneonce = true;
-                }
+                // Adding one event to another copies its current invocation list, so this is a
+                // snapshot, not a forwarding link.
+                cc.Accept += Accept;
+                cc.GallavoMouseDown += GallavoMouseDown;
+                getdoneonce = true;
             }
-            var t = subItem.Text;
-            this.Text = t;
-            ((ComboBox)cc).Text = subItem.Text;
+            this.Text = subItem.Text;
+            cc.Text = subItem.Text;
         }
         /// <summary>
         /// The combo text wins: it is copied into both the display box and the cell.
         /// </summary>
         public void setTLVText(ListViewItem.ListViewSubItem subItem)
         {
-            var cmb = (ComboBox)cc;
-            subItem.Text = this.Text = cmb.Text;
+            subItem.Text = this.Text = cc.Text;
         }
 
         /// <summary>
@@ -88,14 +82,9 @@ namespace BranoNex
                 return;
             if (e.KeyCode == Keys.Return)
             {
-                var json = "";
-                var combo = cc as ComboBox;
-                if (combo != null)
-                {
-                    // The accept payload carries the selected index, for example { "ComboIndex": 2
-                    // }, or -1 when nothing is selected; it stays empty if cc is not a combo.
-                    json = "{ \"ComboIndex\": " + combo.SelectedIndex.ToString() + " }";
-                }
+                // The accept payload carries the selected index, for example { "ComboIndex": 2
+                // }, or -1 when nothing is selected.
+                var json = "{ \"ComboIndex\": " + cc.SelectedIndex.ToString() + " }";
                 // Suppressing the key press stops the combo from also handling Return or Escape
                 // after the edit has been closed.
                 e.SuppressKeyPress = true;

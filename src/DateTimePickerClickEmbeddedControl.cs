@@ -15,7 +15,7 @@ namespace BranoNex
 
         private const uint WM_SYSKEYDOWN = 0x0104;
 
-        private readonly Control cc;
+        private readonly DescendantDateTimePicker cc;
         private GallavoListView tronlistview = null;
 
         public event GallavoListView.GallavoListViewEventHandler gallavoListView;
@@ -38,13 +38,8 @@ namespace BranoNex
             BorderStyle = BorderStyle.None;
 
             cc = new DescendantDateTimePicker();
-            
-            DescendantDateTimePicker ddtp = cc as DescendantDateTimePicker;
-            if (ddtp != null)
-            {
-                ddtp.CloseUp += new EventHandler(CcCloseUp);
-                ddtp.DropDown += new EventHandler(CcDropDown);
-            }
+            cc.CloseUp += new EventHandler(CcCloseUp);
+            cc.DropDown += new EventHandler(CcDropDown);
             cc.KeyDown += new KeyEventHandler(CcKeyDown);
             cc.VisibleChanged += new EventHandler(CcVisibleChanged);
             
@@ -138,44 +133,36 @@ namespace BranoNex
         {
             if (!getdoneonce)
             {
-                DescendantDateTimePicker dddtp = cc as DescendantDateTimePicker;
-                if (dddtp != null)
-                {
-                    // Adds the delegates attached at this moment; handlers added to this control
-                    // later never reach the picker.
-                    dddtp.Accept += Accept;
-                    dddtp.GallavoMouseDown += GallavoMouseDown;
-                    getdoneonce = true;
-                }
+                // Adds the delegates attached at this moment; handlers added to this control
+                // later never reach the picker.
+                cc.Accept += Accept;
+                cc.GallavoMouseDown += GallavoMouseDown;
+                getdoneonce = true;
             }
-            string s = subItem.Text;
-            Text = s;
-            DateTimePicker dtp = (DateTimePicker)cc;
+            Text = subItem.Text;
             // Text that Convert.ToDateTime cannot parse, including an empty cell, puts the picker
             // at MinDate and does not throw.
             try
             {
-                dtp.Value = Convert.ToDateTime(subItem.Text);
+                cc.Value = Convert.ToDateTime(subItem.Text);
             }
             catch
             {
-                dtp.Value = dtp.MinDate;
+                cc.Value = cc.MinDate;
             }
         }
 
         public void setTLVText(ListViewItem.ListViewSubItem subItem)
         {
-            DateTimePicker dtp = (DateTimePicker)cc;
-            string s;
             // Uses the picker's CustomFormat when one is set, so the stored text matches the
             // format shown. Otherwise it writes a sortable 24-hour form, for example "2024-03-05
             // 14:07:09".
-            if (dtp.CustomFormat != null && dtp.CustomFormat != "")
+            if (cc.CustomFormat != null && cc.CustomFormat != "")
             {
-                subItem.Text = Text = s = dtp.Value.ToString(dtp.CustomFormat);
+                subItem.Text = Text = cc.Value.ToString(cc.CustomFormat);
                 return;
             }
-            subItem.Text = Text = s = dtp.Value.ToString("yyyy-MM-dd HH:mm:ss");
+            subItem.Text = Text = cc.Value.ToString("yyyy-MM-dd HH:mm:ss");
         }
 
         protected override void OnKeyUp(KeyEventArgs e)
@@ -330,7 +317,7 @@ namespace BranoNex
         protected override void WndProc(ref Message m)
         {
             // Only a button-up with no keys or other buttons held (wParam 0) counts as a click.
-            if (m.Msg == WM_LBUTTONUP && m.WParam == (IntPtr)0)
+            if (m.Msg == WM_LBUTTONUP && m.WParam == IntPtr.Zero)
             {
                 GallavoListView tlv = this.Parent as GallavoListView;
                 if (tlv != null)

@@ -50,7 +50,7 @@ namespace BranoNex
             if (this.DropDownStyle == ComboBoxStyle.DropDownList)
             {
                 // wParam 0 means no keys or other buttons were held when the button was released.
-                if (m.Msg == WM_LBUTTONUP && m.WParam == (IntPtr)0)
+                if (m.Msg == WM_LBUTTONUP && m.WParam == IntPtr.Zero)
                 {
                     GallavoListView tlv = this.Parent as GallavoListView;
                     if (tlv != null)
@@ -103,10 +103,9 @@ namespace BranoNex
 
         public void ClickDoubleClick(object? sender, MouseEventArgs e)
         {
-            string json = "";
             // The payload carries the index, for example { "ComboIndex": 2 }. With no selection
             // SelectedIndex is -1, giving { "ComboIndex": -1 }.
-            json = "{ \"ComboIndex\": " + SelectedIndex.ToString() + " }";
+            string json = "{ \"ComboIndex\": " + SelectedIndex.ToString() + " }";
             // Raises the mouse-down event before Accept, so the grid selects the cell before
             // committing.
             GallavoMouseDown?.Invoke(this, e, false);
