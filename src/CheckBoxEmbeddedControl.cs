@@ -29,7 +29,7 @@ namespace BranoNex
 
             if (gallavoListView != null)
             {
-                tronlistview = gallavoListView();   // new
+                tronlistview = gallavoListView();
             }
         }
 
@@ -38,11 +38,11 @@ namespace BranoNex
             // Only an exact match counts as checked, so "TRUE", " True" or an empty cell read as
             // unchecked in the uppercase mode.
             if (this.modetf == modeTF.LeadingUppercaseTF)
-                Checked = (subItem.Text == "True" ? true : false);
+                Checked = subItem.Text == "True";
             else if (this.modetf == modeTF.LowerCaseTF)
-                Checked = (subItem.Text == "true" ? true : false);
+                Checked = subItem.Text == "true";
             else if (this.modetf == modeTF.TF01)
-                Checked = (subItem.Text == "1" ? true : false);
+                Checked = subItem.Text == "1";
             else Checked = false;
         }
 

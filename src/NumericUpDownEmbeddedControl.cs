@@ -39,8 +39,8 @@ namespace BranoNex
 
             Click += NUD_Click;
             PreviewKeyDown += GallaVoKeyPreview;
-            MouseDown += TLV_MouseDown;
-            TextChanged += numericUpDown1_TextChanged;
+            MouseDown += NUD_MouseDown;
+            TextChanged += NUD_TextChanged;
             // The arrow keys step only through OnKeyUp, as on .NET Framework: Mono's base steps on
             // any arrow before OnKeyDown sees it, and its edit box keeps its key releases and its
             // clicks to itself (on .NET the edit box raises the spinner's clicks instead of its own).
@@ -57,7 +57,7 @@ namespace BranoNex
                 // A handler cannot be attached before the constructor finishes, so this branch
                 // never runs here; InvalidateThis and the button overrides fetch the list later
                 // instead.
-                tronlistview = gallavoListView();   // new
+                tronlistview = gallavoListView();
             }
 
         }
@@ -110,7 +110,7 @@ namespace BranoNex
         public event EventHandler GallavoBefore;
 
         /// <summary>
-        /// This hides Control.Click. TLV_MouseDown raises it, and the constructor's subscription
+        /// This hides Control.Click. NUD_MouseDown raises it, and the constructor's subscription
         /// binds to this event, not the base one.
         /// </summary>
         public new event EventHandler<EventArgs> Click;
@@ -183,7 +183,7 @@ namespace BranoNex
             base.WndProc(ref m);
         }
 
-        private void numericUpDown1_TextChanged(object sender, EventArgs e)
+        private void NUD_TextChanged(object sender, EventArgs e)
         {
             textchanged = true;
             {
@@ -558,7 +558,7 @@ namespace BranoNex
             keyupdown = false; //  Stop conditional acceptance for upcoming updates
         }
 
-        private void TLV_MouseDown(object sender, MouseEventArgs e)
+        private void NUD_MouseDown(object sender, MouseEventArgs e)
         {
             // A mouse press allows spinning again after an arrow key blocked it.
             noupdownpermitted = false;

@@ -36,7 +36,7 @@ namespace BranoNex
             if (gallavoListView != null)
             {
                 // No handler can be attached yet during construction, so this branch does not run.
-                tronlistview = gallavoListView();   // new
+                tronlistview = gallavoListView();
             }
 
         }
