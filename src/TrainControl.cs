@@ -344,14 +344,14 @@ namespace BranoNex
 
         /// <summary>
         /// Hooked to Enter on all three direction buttons, so the text box is highlighted while any
-        /// of them has focus. radioButtonR_Leave clears it.
+        /// of them has focus. radioButton_Leave clears it.
         /// </summary>
-        private void radioButtonF_Enter(object sender, EventArgs e)
+        private void radioButton_Enter(object sender, EventArgs e)
         {
             multiNumericUpDown1.FocusColorTextBox(true);
         }
 
-        private void radioButtonR_Leave(object sender, EventArgs e)
+        private void radioButton_Leave(object sender, EventArgs e)
         {
             multiNumericUpDown1.FocusColorTextBox(false);
         }

@@ -108,8 +108,8 @@ namespace BranoNex
             this.radioButtonS.Text = "S";
             this.radioButtonS.UseVisualStyleBackColor = true;
             this.radioButtonS.CheckedChanged += new System.EventHandler(this.radioButton_CheckedChanged);
-            this.radioButtonS.Enter += new System.EventHandler(radioButtonF_Enter);
-            this.radioButtonS.Leave += new System.EventHandler(radioButtonR_Leave);
+            this.radioButtonS.Enter += new System.EventHandler(radioButton_Enter);
+            this.radioButtonS.Leave += new System.EventHandler(radioButton_Leave);
             // 
             // radioButtonR
             // 
@@ -121,8 +121,8 @@ namespace BranoNex
             this.radioButtonR.Text = "R";
             this.radioButtonR.UseVisualStyleBackColor = true;
             this.radioButtonR.CheckedChanged += new System.EventHandler(this.radioButton_CheckedChanged);
-            this.radioButtonR.Enter += new System.EventHandler(radioButtonF_Enter);
-            this.radioButtonR.Leave += new System.EventHandler(radioButtonR_Leave);
+            this.radioButtonR.Enter += new System.EventHandler(radioButton_Enter);
+            this.radioButtonR.Leave += new System.EventHandler(radioButton_Leave);
             // 
             // radioButtonF
             // 
@@ -134,8 +134,8 @@ namespace BranoNex
             this.radioButtonF.Text = "F";
             this.radioButtonF.UseVisualStyleBackColor = true;
             this.radioButtonF.CheckedChanged += new System.EventHandler(this.radioButton_CheckedChanged);
-            this.radioButtonF.Enter += new System.EventHandler(radioButtonF_Enter);
-            this.radioButtonF.Leave += new System.EventHandler(radioButtonR_Leave);
+            this.radioButtonF.Enter += new System.EventHandler(radioButton_Enter);
+            this.radioButtonF.Leave += new System.EventHandler(radioButton_Leave);
             // 
             // TrainControl
             // 
