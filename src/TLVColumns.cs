@@ -229,10 +229,9 @@ namespace BranoNex
 		public override ListViewItem Add(ListViewItem lvi)
 		{
 			ListViewItem LVI2 = lvi;
-			TLVItem t;
-			foreach (object i in Tlv.Items)
+			foreach (ListViewItem i in Tlv.Items)
 			{
-				if ((ListViewItem)i == lvi)
+				if (i == lvi)
 				{
 					// When the same ListViewItem instance is already in the list, a clone is added
 					// instead, so the caller gets back a different object than it passed in.
@@ -243,8 +242,7 @@ namespace BranoNex
 			Tlv.Items.Add(LVI2);
 			// The tracked list and the base collection grow together here; Clear relies on both
 			// being emptied in the same call.
-			t = new TLVItem(LVI2, Tlv, embeddedobjects, tlvitems);
-			tlvitems.Add(t);
+			tlvitems.Add(new TLVItem(LVI2, Tlv, embeddedobjects, tlvitems));
 			// Embedded controls are attached only after the item is in the base collection, then
 			// the order arrays are refreshed to include the new row.
 			Tlv.addControlsToItem(LVI2);
