@@ -316,7 +316,7 @@ namespace BranoNex
             }
             RECT rc;
             GetWindowRect(header, out rc);
-            ColumnHeader SortColumn = null;
+            ColumnHeader hitColumn = null;
             bool inheader = false;
             int x = e.X;
             int y = e.Y;
@@ -326,7 +326,7 @@ namespace BranoNex
                 foreach (ColumnHeader col in Columns) {
                     sum += col.Width;
                     if (e.X < sum) {
-                        SortColumn = col;
+                        hitColumn = col;
                         break;
                     }
                 }
@@ -341,12 +341,12 @@ namespace BranoNex
             int Y = -Parent.Top - Top + scroll + e.Y;
             MouseEventArgs eLV = new MouseEventArgs(e.Button, e.Clicks, X, Y, e.Delta);
             if (x >= rc.left && x <= rc.right && y >= rc.top && y <= rc.bottom) {
-                MouseMoveHeaderLV?.Invoke(sender, e, eLV, (SortColumn != null ? Colord[SortColumn.Index] : -1), (SortColumn != null ? SortColumn.Index : -1));
+                MouseMoveHeaderLV?.Invoke(sender, e, eLV, (hitColumn != null ? Colord[hitColumn.Index] : -1), (hitColumn != null ? hitColumn.Index : -1));
                 inheader = true;
             }
             int headerheight = rc.bottom - rc.top;
             if (x >= Parent.Left + Left && x <= Parent.Left + Left + Width && y >= Parent.Top + Top - scroll && y <= Parent.Top + Top - scroll - headerheight + Height) {
-                MouseMoveListView?.Invoke(sender, e, eLV, (SortColumn != null ? Colord[SortColumn.Index] : -1), (SortColumn != null ? SortColumn.Index : -1), inheader);
+                MouseMoveListView?.Invoke(sender, e, eLV, (hitColumn != null ? Colord[hitColumn.Index] : -1), (hitColumn != null ? hitColumn.Index : -1), inheader);
             }
         }
         /// <summary>

@@ -264,7 +264,7 @@ namespace BranoNex
                 if (e.KeyCode == Keys.NumPad1 || e.KeyCode == Keys.NumPad2 || e.KeyCode == Keys.NumPad3 || e.KeyCode == Keys.NumPad4 || e.KeyCode == Keys.NumPad5 || e.KeyCode == Keys.NumPad6
                     || e.KeyCode == Keys.NumPad7 || e.KeyCode == Keys.NumPad8 || e.KeyCode == Keys.NumPad9 || e.KeyCode == Keys.NumPad0)
                 {
-                    bool tmalt = (e.Modifiers & Keys.Alt) == Keys.Alt;
+                    bool altheld = (e.Modifiers & Keys.Alt) == Keys.Alt;
                     int incrmod = 0;
 
                     switch (e.KeyCode)
@@ -307,7 +307,7 @@ namespace BranoNex
                     // and non-numeric text is skipped by the empty catch.
                     try
                     {
-                        if (tmalt)
+                        if (altheld)
                             Text = ((Convert.ToDecimal(Text) - Increment * incrmod)).ToString();
                         else
                             Text = ((Convert.ToDecimal(Text) + Increment * incrmod)).ToString();
@@ -563,8 +563,7 @@ namespace BranoNex
             // A mouse press allows spinning again after an arrow key blocked it.
             noupdownpermitted = false;
 
-            EventArgs a = new EventArgs();
-            Click?.Invoke(this, a);
+            Click?.Invoke(this, new EventArgs());
             GallavoMouseDown?.Invoke(this, e, false);
         }
     }
